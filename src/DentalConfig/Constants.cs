@@ -1,0 +1,7 @@
+namespace DentalConfig
+{
+    public class Constants
+    {
+        public const string ScanMagerBackgroundImageKeyword = "BackgroundImageScanner";
+    }
+}

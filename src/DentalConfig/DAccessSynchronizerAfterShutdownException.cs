@@ -1,0 +1,11 @@
+using System;
+
+namespace DentalConfig
+{
+
+    public class DAccessSynchronizerAfterShutdownException : Exception {
+
+        public DAccessSynchronizerAfterShutdownException() : base() { }
+
+    }
+}

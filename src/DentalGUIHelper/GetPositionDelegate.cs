@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace DentalGUIHelper
+{
+    internal delegate Point GetPositionDelegate(IInputElement element);
+}

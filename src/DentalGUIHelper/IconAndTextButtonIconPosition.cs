@@ -1,0 +1,10 @@
+namespace DentalGUIHelper
+{
+    public enum IconAndTextButtonIconPosition
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}

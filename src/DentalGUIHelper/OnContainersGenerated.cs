@@ -1,0 +1,6 @@
+using System.Windows.Controls;
+
+namespace DentalGUIHelper
+{
+    public delegate void OnContainersGenerated(ItemsControl ic);
+}

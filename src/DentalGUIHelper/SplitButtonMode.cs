@@ -1,0 +1,9 @@
+namespace DentalGUIHelper
+{
+    public enum SplitButtonMode
+    {
+        Split,
+        Dropdown,
+        Button
+    }
+}

@@ -1,0 +1,109 @@
+/*
+ * A labelled text box that raises TextPickerValueChanged from its KeyDown handler whenever the
+ * box's text differs from the last value assigned through Value. Assigning Value sets both the box
+ * and that baseline, so code that fills the field does not itself count as an edit.
+ */
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace DentalGUIHelper
+{
+    /// <summary>
+    /// Interaction logic for TextPicker.xaml
+    /// </summary>
+    public partial class TextPicker : UserControl
+    {
+        // Class definition
+        #region Events
+
+        /// <summary>
+        /// This event is called if the value in the node changed.
+        /// </summary>
+        public event TextPickerValueChangedHandler TextPickerValueChanged;
+
+        #endregion
+
+        // Properties
+        /// <summary>
+        /// Sets or gets the Label description
+        /// </summary>
+        public String Description
+        {
+            get
+            {
+                // Appending an empty string turns null label content into "" and any other content
+                // into its ToString text.
+                return lDescription.Content + "";
+            }
+            set
+            {
+                lDescription.Content = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets or gets the textbox value
+        /// </summary>
+        public String Value
+        {
+            get
+            {
+                return tbContent.Text;
+            }
+            set
+            {
+                tbContent.Text = value;
+                // Stores the baseline that the KeyDown handler compares against.
+                _oldContent = value;
+            }
+        }
+
+        // Variables
+        private String _oldContent = "";
+
+
+        // Constructor
+        /// <summary>
+        /// Creates a new instance of the TextPicker class.
+        /// </summary>
+        public TextPicker()
+        {
+            // initialize the xaml stuff
+            InitializeComponent();
+
+            // Add the event
+            tbContent.KeyDown += new KeyEventHandler(tbContent_KeyDown);
+        }
+
+        // Methods and functions
+        #region Events functions
+
+        void tbContent_KeyDown(object sender, KeyEventArgs e)
+        {
+            // KeyDown is raised before the pressed key is applied to the box, so this comparison
+            // sees the text as it stood before the current keystroke.
+            if (_oldContent != tbContent.Text)
+            {
+                OnTextPickerValueChanged();
+            }
+        }
+
+        #region On functions
+
+        protected void OnTextPickerValueChanged()
+        {
+            // The event is null when nobody has subscribed, so raising it without this check would
+            // throw.
+            if (TextPickerValueChanged != null)
+            {
+                TextPickerValueChanged(this);
+            }
+        }
+
+        #endregion // end On functions
+
+        #endregion // end events functions
+    }
+}

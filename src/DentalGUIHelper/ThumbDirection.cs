@@ -1,0 +1,8 @@
+namespace DentalGUIHelper
+{
+    public enum ThumbDirection
+    {
+        Forward = 0,
+        Backward = 1
+    }
+}
