@@ -26,8 +26,8 @@ namespace DentalConfig
         Right = 2,
         Top = 4,
         Bottom = 8,
-        Inside = 16,
-        Outside = 32,
+        InsideMainWindow = 16,
+        FromMainWindow = 32,
         CenterHorizontal = 64
     }
 

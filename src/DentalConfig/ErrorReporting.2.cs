@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-using DentalConfig.Snowball.Common;
 using DentalConfig.Utils;
 using Microsoft.Win32;
 using Application = System.Windows.Application;

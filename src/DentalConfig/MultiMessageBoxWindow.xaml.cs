@@ -138,7 +138,7 @@ namespace DentalConfig
             else
             {
                 title = "";
-                if (ConfigBase.Translation.TryTranslate(description + ".Title", out title))
+                if (ConfigBase.Translation.TryTranslate(description + ".Title", ref title))
                 {
                     messageTitle.Text = title;
                 }
@@ -168,7 +168,7 @@ namespace DentalConfig
         private void ConfigureMultiMessageBox(string title, string description, List<MultiMessageBoxItemData> selections)
         {
             messageDescription.Text = ConfigBase.Translation[description];
-            ConfigBase.Translation.TryTranslate(description + ".Title", out title);
+            ConfigBase.Translation.TryTranslate(description + ".Title", ref title);
             if (!string.IsNullOrEmpty(title))
             {
                 Title = title;

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using DentalConfig.Resources;
 using DentalGUIHelper;
 using DentalConfig.Behavior;
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
 using System.Windows.Media;
 
 namespace DentalConfig

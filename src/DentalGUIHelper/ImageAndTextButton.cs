@@ -256,7 +256,7 @@ namespace DentalGUIHelper
 				if (!string.IsNullOrEmpty(KeywordDescription))
 				{
 					string value = "";
-					if (ConfigBase.Translation.TryTranslate(KeywordDescription, out value))
+					if (ConfigBase.Translation.TryTranslate(KeywordDescription, ref value))
 					{
 						base.Description = value;
 					}

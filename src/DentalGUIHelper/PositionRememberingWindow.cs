@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Forms;
-using Maths;
 using System.Drawing;
 using System.Linq;
 using System.IO;
@@ -343,7 +342,7 @@ namespace DentalGUIHelper
                                 {
                                     var dw = this as DockableWindow;
                                     dw.AnchorPositon = wt.AnchorPosition;
-                                    if (wt.AnchorPosition != AnchorPosition.None)
+                                    if (wt.AnchorPosition != AnchorPositon.None)
                                     {
                                         dw.DockingAllowed = true;
                                         dw.UpdateAnchorFromWindowPosition(false);

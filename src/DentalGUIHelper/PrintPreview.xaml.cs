@@ -1,5 +1,4 @@
 using DentalConfig;
-using DentalConfig.GUI.Controls;
 using DentalGUIHelper.Reporting;
 using System;
 using System.IO;

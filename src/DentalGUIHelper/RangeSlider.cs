@@ -12,6 +12,9 @@ namespace DentalGUIHelper
     /// Handler for the OnUpdateTicksQuery event. If a custom ImplementsTicks is used,
     /// customImplementationWasUsed must be set true.
     /// </summary>
+    /// <remarks>Raised at the start of UpdateTicks; a handler that sets the flag to true stops SmallChange
+    /// and LargeChange from being copied into the inner slider, while the text box width
+    /// measurement still runs.</remarks>
     /// <param name="sender"></param>
     /// <param name="customImplementationWasUsed"></param>
     public delegate void ValueSliderOnUpdateTicksQueryHandler(object sender, ref bool customImplementationWasUsed);
@@ -26,6 +29,9 @@ namespace DentalGUIHelper
     /// <param name="oldValueForDisplay"></param>
     /// <param name="newValueForDisplay"></param>
     /// <param name="minOrMaxError">Is this a min or max error? -1 = min, 0 = None, 1 = max</param>
+    /// <remarks>minOrMaxError is 0 for text that could not be used, positive when the requested value was
+    /// lowered and negative when it was raised; when doNotCallBeginInvoke is false, the default implementation
+    /// reposts itself to the dispatcher instead of showing the box at once.</remarks>
     /// <param name="doNotCallBeginInvoke">If oldValueForDisplay and newValueForDisplay are not computed at the same time,
     /// you can set this true and call BeginInvoke yourself AFTER the values are ready.</param>
     public delegate void ValueSliderShowMinMaxErrorMessageBoxHandler(object sender, string Description, string Unit,

@@ -1029,7 +1029,6 @@ namespace DentalGUIHelper
             UpperSlider.ConfigureSlider(lowerValueLimit, upperValueLimit, currentUpperValue, raiseEventChanged, CustomStepSize);
         }
 
-        bool IRangeSlider.IsEnabled { set { IsEnabled = value; } }
         bool IRangeSlider.IsFocused { get { return IsFocused; } }
         Visibility IRangeSlider.Visibility { set { Visibility = value; } get { return Visibility; } }
     }

@@ -79,7 +79,7 @@ namespace DentalGUIHelper
 
             // This must come after the filters are added, because selecting index 0 raises
             // SelectionChanged, which fills ExistingFiles for the first type.
-            cbSaveAsType.SelectedIndex = 0;
+            cbSaveAsType.SelectedIndex = FilterIndex >= 1 && FilterIndex <= _filterInfos.Count ? FilterIndex - 1 : 0;
 
 
             VisualTreeConfigurator.Walk(this);
@@ -114,6 +114,11 @@ namespace DentalGUIHelper
 
         public bool SupportMultiDottedExtensions { get; set; }
 
+        /// <summary>
+        /// 1-based index of the selected file type, as in the WinForms dialog.
+        /// </summary>
+        public int FilterIndex { get; set; } = 1;
+
 
         public string InitialDirectory
         {
@@ -145,21 +150,27 @@ namespace DentalGUIHelper
                 FileName = null;
                 if (!string.IsNullOrWhiteSpace(filename))
                 {
-                    // Only the first wildcard of the chosen type supplies the extension.
-                    string wildcard = (cbSaveAsType.SelectedItem as FileFilterInfo).Wildcard[0];
-                    // Example: for the wildcard *.tar.gz, IndexOf gives 1 and the extension
-                    // .tar.gz, while LastIndexOf gives 5 and the extension .gz.
-                    int idxDot = SupportMultiDottedExtensions ? wildcard.IndexOf('.') : wildcard.LastIndexOf('.');
-                    string fileExt = wildcard.Substring(idxDot, wildcard.Length - idxDot);
-
-                    // With AddExtension on and the extension .stl, scan becomes scan.stl, while
-                    // SCAN.STL is kept as typed because the comparison ignores case.
-                    if (!filename.EndsWith(fileExt, StringComparison.InvariantCultureIgnoreCase) && this.AddExtension)
+                    FileFilterInfo selectedType = cbSaveAsType.SelectedItem as FileFilterInfo;
+                    if (selectedType != null)
                     {
-                        filename += fileExt;
+                        FilterIndex = cbSaveAsType.SelectedIndex + 1;
+                        // Only the first wildcard of the chosen type supplies the extension.
+                        string wildcard = selectedType.Wildcard[0];
+                        // Example: for the wildcard *.tar.gz, IndexOf gives 1 and the extension
+                        // .tar.gz, while LastIndexOf gives 5 and the extension .gz.
+                        int idxDot = SupportMultiDottedExtensions ? wildcard.IndexOf('.') : wildcard.LastIndexOf('.');
+                        string fileExt = idxDot < 0 ? "" : wildcard.Substring(idxDot, wildcard.Length - idxDot);
+
+                        // With AddExtension on and the extension .stl, scan becomes scan.stl, while
+                        // SCAN.STL is kept as typed because the comparison ignores case; a wildcard
+                        // extension such as .* is not added.
+                        if (!fileExt.Contains("*") && !filename.EndsWith(fileExt, StringComparison.InvariantCultureIgnoreCase) && this.AddExtension)
+                        {
+                            filename += fileExt;
+                        }
                     }
 
-                    FileName = filename;
+                    FileName = System.IO.Path.Combine(WorkingDirectory, filename);
 
                     if (this.OverwritePrompt)
                     {

@@ -2,5 +2,9 @@ using System.Windows.Controls.Primitives;
 
 namespace DentalGUIHelper
 {
+    /// <summary>
+    /// Raised with the slider's Thumb as sender; the thumb handlers are hooked in the constructor
+    /// only when the slider template contains a track with a thumb.
+    /// </summary>
     public delegate void SliderDragCompletedEventHandler(object sender, DragCompletedEventArgs e);
 }

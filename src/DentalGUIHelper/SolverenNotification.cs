@@ -161,7 +161,7 @@ namespace DentalGUIHelper
           (ImageSource)ConfigBase.Icon[message + ".Icon"] ??   //try to find a message linked icon as alternative
           (ImageSource)ConfigBase.Icon[title + ".Icon"];       //try to find a title linked icon as alternative
 
-      if (string.IsNullOrEmpty(title)) { ConfigBase.Translation.TryTranslate(message + ".Title", out title); }//first look for an explicit title
+      if (string.IsNullOrEmpty(title)) { ConfigBase.Translation.TryTranslate(message + ".Title", ref title); }//first look for an explicit title
       else { title = ConfigBase.Translation[title]; }
 
       message = ConfigBase.Translation[message];
@@ -193,7 +193,7 @@ namespace DentalGUIHelper
     /// <param name="title">The title of all matching notifications.</param>
     public static void Hide(string message, string title)
     {
-      if (string.IsNullOrEmpty(title)) { ConfigBase.Translation.TryTranslate(message + ".Title", out title); }//first look for an explicit title
+      if (string.IsNullOrEmpty(title)) { ConfigBase.Translation.TryTranslate(message + ".Title", ref title); }//first look for an explicit title
       else { title = ConfigBase.Translation[title]; }
 
       message = ConfigBase.Translation[message];

@@ -49,8 +49,8 @@ namespace DentalGUIHelper
                         String s = elem as String;
                         if ((s != null) && (s != ""))
                         {
-                            String tmp;
-                            if (ConfigBase.Translation.TryTranslate(s, out tmp))
+                            String tmp = null;
+                            if (ConfigBase.Translation.TryTranslate(s, ref tmp))
                             {
                                 _TranslateByI18nActiveRightNow = true;
                                 this.Header = tmp;

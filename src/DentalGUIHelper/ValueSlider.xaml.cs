@@ -20,34 +20,6 @@ using System.Windows.Threading;
 
 namespace DentalGUIHelper
 {
-    /// <summary>
-    /// Signature for the replaceable limit and format warning. minOrMaxError is 0 for text that
-    /// could not be used, positive when the requested value was lowered and negative when it was
-    /// raised; when doNotCallBeginInvoke is false, the default implementation reposts itself to the
-    /// dispatcher instead of showing the box at once.
-    /// </summary>
-    public delegate void ValueSliderShowMinMaxErrorMessageBoxHandler(object sender, string Description, string Unit, string oldValueForDisplay, string newValueForDisplay,
-    int minOrMaxError, bool doNotCallBeginInvoke);
-
-    /// <summary>
-    /// Raised with the slider's Thumb as sender; the thumb handlers are hooked in the constructor
-    /// only when the slider template contains a track with a thumb.
-    /// </summary>
-    public delegate void SliderDragStartedEventHandler(object sender, DragStartedEventArgs e);
-    public delegate void SliderDragCompletedEventHandler(object sender, DragCompletedEventArgs e);
-    public delegate void ValueSliderOnUserChangedExpansionHandler(object sender);
-    /// <summary>
-    /// Raised at the start of UpdateTicks; a handler that sets doCancel to true stops SmallChange
-    /// and LargeChange from being copied into the inner slider, while the text box width
-    /// measurement still runs.
-    /// </summary>
-    public delegate void ValueSliderOnUpdateTicksQueryHandler(object sender, ref bool doCancel);
-    /// <summary>
-    /// Carries nullable old and new values; UpdateSliderValue maps NaN to null, so null stands for
-    /// an empty text box or an unknown previous value.
-    /// </summary>
-    public delegate void ValueSliderChangedEventHandler(object sender, RoutedPropertyChangedEventArgs<double?> dpce);
-
     public partial class ValueSlider : UserControl, INotifyPropertyChanged, IValueSlider
     {
         /// <summary>
@@ -3786,14 +3758,6 @@ namespace DentalGUIHelper
         /// </summary>
         public event ValueSliderChangedEventHandler ValueChanged;
 
-        /// <summary>
-        /// Explicit interface member that enables or disables the control.
-        /// </summary>
-        void IValueSlider.set_IsEnabled(bool a)
-        {
-            IsEnabled = a;
-        }
-
         bool IValueSlider.IsFocused
         {
             get
@@ -3857,23 +3821,5 @@ namespace DentalGUIHelper
                 }
             }
         }
-    }
-}
-
-namespace DentalGUIHelper
-{
-    /// <summary>
-    /// Minimal surface through which other code can enable, query focus and toggle visibility of a
-    /// ValueSlider.
-    /// </summary>
-    public interface IValueSlider
-    {
-        /// <summary>
-        /// A method named like a property setter that sets IsEnabled on the implementing control.
-        /// </summary>
-        void set_IsEnabled(bool a);
-        bool IsFocused { get; }
-        System.Windows.Visibility Visibility { get; set; }
-
     }
 }

@@ -1,5 +1,4 @@
 using DentalConfig;
-using DentalForms.Assets.CustomComponents.ValueSlider;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -7,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using static DentalConfig.DentalGUIWindow;
 
 namespace DentalGUIHelper
 {

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using dorlaNia.View;
 using dorlaNia.Model;
 
 namespace dorlaNia

@@ -113,7 +113,7 @@ namespace DentalConfig.CAM
                     }
                     else
                     {
-                        sb.AppendLine("NoAdditionalInfoAvailable");
+                        sb.Append("NoAdditionalInfoAvailable");
                     }
                     result.Add(new CAMPluginInfo() { FileName = file, Name = ConfigBase.Translation[sb.ToString()] });
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using DentalConfig.Common.Windows;
 using DentalConfig.Utils;
 namespace DentalConfig.GenericLibrary {
   public abstract class FilteredLibraryBase<T>:INotifyPropertyChanged,IFilteredLibrary where T:class {

@@ -620,7 +620,7 @@ namespace DentalConfig.GenericLibrary
 
         protected object EvaluateMemberValue(MemberToInclude memberToInclude)
         {
-            if (memberToInclude.attribute.Mode != IncludeInGenericSignatureAttribute.EvaluationMode.ValuesOnly)
+            if (memberToInclude.attribute.Mode != IncludeInGenericSignatureAttribute.EvaluationMode.Default)
             {
                 throw new System.NotImplementedException("EvaluationMode not yet implemented");
             }

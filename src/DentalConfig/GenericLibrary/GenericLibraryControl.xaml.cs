@@ -1,4 +1,3 @@
-using DentalConfig.General;
 using DentalGUIHelper;
 using System;
 using System.Collections.Generic;
@@ -303,11 +302,11 @@ namespace DentalConfig.GenericLibrary
                         string lib = c.Library.LibraryToFilter != null ? c.Library.LibraryToFilter.GetType().Name : null;
                         string output = "";
                         if (att.Level == c.NumLevelsSelectedFromCode)
-                            c.SelectEntryText = (lib != null && ConfigBase.Translation.TryTranslate(lib + ".Select." + info.Name, out output)) ? output : ConfigBase.Translation["GenericLibraryControl.SelectEntry"];
+                            c.SelectEntryText = (lib != null && ConfigBase.Translation.TryTranslate(lib + ".Select." + info.Name, ref output)) ? output : ConfigBase.Translation["GenericLibraryControl.SelectEntry"];
                         if (att.Level == 1 + c.NumLevelsSelectedFromCode)
-                            c.SelectTypeText = (lib != null && ConfigBase.Translation.TryTranslate(lib + ".Select." + info.Name, out output)) ? output : ConfigBase.Translation["GenericLibraryControl.SelectType"];
+                            c.SelectTypeText = (lib != null && ConfigBase.Translation.TryTranslate(lib + ".Select." + info.Name, ref output)) ? output : ConfigBase.Translation["GenericLibraryControl.SelectType"];
                         if (att.Level == 2 + c.NumLevelsSelectedFromCode)
-                            c.SelectSubtypeText = (lib != null && ConfigBase.Translation.TryTranslate(lib + ".Select." + info.Name, out output)) ? output : ConfigBase.Translation["GenericLibraryControl.SelectSubtype"];
+                            c.SelectSubtypeText = (lib != null && ConfigBase.Translation.TryTranslate(lib + ".Select." + info.Name, ref output)) ? output : ConfigBase.Translation["GenericLibraryControl.SelectSubtype"];
                     }
                 }
 

@@ -318,8 +318,8 @@ namespace DentalConfig.GenericLibrary
                             {
                                 valueToApply = TypeExtensions.TypeExtensions.CloneListDeepByReflection(targetAsList, rcache);
                             }
-                            else if (!speifiedTypeVariant.PropertyType.IsPrimitive
-                                 && !speifiedTypeVariant.PropertyType.IsValueType
+                            else if (!p.PropertyType.IsPrimitive
+                                 && !p.PropertyType.IsValueType
                                  && p.PropertyType != typeof(string))
                             {
                                 valueToApply = TypeExtensions.TypeExtensions.CloneDeepByReflection(valueToApply, rcache, null);

@@ -87,7 +87,7 @@ namespace DentalConfig.GenericLibrary
                 }
 			}
 
-			if (checkOtherGenericLibraryEntryTypes && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(gencon.GenericLibraryEntry<>))
+			if (checkOtherGenericLibraryEntryTypes && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(GenericLibraryEntry<>))
 			{
 				var targetType = linq.Enumerable.First(t.GetGenericArguments());
 				if (typeof(ILibraryEntryWithSignature).IsAssignableFrom(targetType))
@@ -103,7 +103,7 @@ namespace DentalConfig.GenericLibrary
 
 						var fileInfo = _ReflectionCache.GetProperty(t, "LoadedFromFileInfo", reflection.BindingFlags.Instance | reflection.BindingFlags.Public).GetValue(entry) as LibraryFileLoadedFromDisk;
 
-						var mGenTypeEntry = typeof(gencon.GenericLibraryEntry<>).MakeGenericType(tT);
+						var mGenTypeEntry = typeof(GenericLibraryEntry<>).MakeGenericType(tT);
 						var instanceOfGenTypeEntry = system.Activator.CreateInstance(mGenTypeEntry, type);
 						bool loadedOk = (bool)_ReflectionCache.GetMethod(mGenTypeEntry, "LoadFromMemory", reflection.BindingFlags.Instance | reflection.BindingFlags.Public).Invoke(instanceOfGenTypeEntry, new object[] { fileInfo });
 

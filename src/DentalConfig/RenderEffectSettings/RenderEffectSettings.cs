@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
 using welnodor;
-using welnodor.Persistence;
 
 namespace DentalConfig.RenderEffectSettings
 {

@@ -187,7 +187,7 @@ namespace DentalConfig.ScanManager
 
 
 
-		protected static ExtendedScanDefinition CreateScanDefinition(string outputFileName, ScanType scanStrategy, ScanDataType scanDataType, IList<Tooth> toothList, string descr, string fileNameUserFriendly, string colorKeyForAll, string userScanHelpImageString) {
+		protected static ExtendedScanDefinition CreateScanDefinition(string outputFileName, ScanType scanStrategy, ScanDataType scanDataType, IList<Tooth> toothList, string descr, string fileNameUserFriendly, string colorKeyForAll, string userScanHelpImageString = null) {
 			return new ExtendedScanDefinition() { 
 				Teeth = toothList,
 				OutputFilename = outputFileName,

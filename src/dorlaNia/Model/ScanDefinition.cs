@@ -4,7 +4,6 @@
  * and derived classes can raise change notifications through OnPropertyChanged.
  */
 using System.Collections.Generic;
-using CadApiIO;
 using DentalConfig;
 using dorlaNia.Model;
 using System;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Formatters;
 using System.Xml.Serialization;
-using solverenUtil;
-using DentalConfig.Implementation;
 
 namespace dorlaNia.Model
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using welnodor.PostProcessing.ScanDefinition;
 
 namespace dorlaNia.Model
 {

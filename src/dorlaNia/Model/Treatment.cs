@@ -3,19 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using dorlaNia.ViewModel;
 using welnodor;
-using welnodor.Case.Model;
-using welnodor.Licensing.Model;
-using welnodor.PostProcessing.Common;
-using welnodor.PostProcessing.ScanDefinition;
-using welnodor.Printing;
-using welnodor.ProjectManager.Common;
-using welnodor.ProjectManager.Common.Interfaces;
-using welnodor.ProjectManager.Common.Model;
-using welnodor.ProjectManager.Model.Desktop;
-using welnodor.PropertyCollections;
-using dorlaNia.Service.DataExchange;
 
 namespace dorlaNia.Model
 {
