@@ -410,8 +410,7 @@ namespace DentalConfig
                 {
                     if (genericText == null)
                         genericText = "";
-                    else
-                        genericText = genericText = genericText + " (dev-branch: " + branchText + ") ";
+                    genericText += " (dev-branch: " + branchText + ") ";
                 }
             }
             return genericText;

@@ -1174,13 +1174,21 @@ namespace DentalConfig
         /// </summary>
         public static bool RunPrefetchAppDirFolderStructureToWindowsCache()
         {
+            return RunPrefetchAppDirFolderStructureToWindowsCache(ConfigBase.ApplicationSettings);
+        }
+
+        /// <summary>
+        /// Works on the given settings, so that it can run while ap is still being built.
+        /// </summary>
+        private static bool RunPrefetchAppDirFolderStructureToWindowsCache(ApplicationSettingsProviderBase ap)
+        {
             lock (_RunPrefetchAppDirFolderStructureToWindowsCacheSyncObject)
             {
                 if (_RunPrefetchAppDirFolderStructureToWindowsCacheTask != null)
                 {
                     return false;
                 }
-                if (ConfigBase.ApplicationSettings == null || !Directory.Exists(ConfigBase.ApplicationSettings.AppDir))
+                if (ap == null || !Directory.Exists(ap.AppDir))
                     return false;
 
                 if (Application.Current == null)
@@ -1189,7 +1197,7 @@ namespace DentalConfig
                     return false;
                 if (Application.Current.Dispatcher.HasShutdownStarted || ConfigBase.HasHardShutdownStarted)
                     return false;
-                if (ConfigBase.ApplicationSettings.DisablePreloadInBackgroundWhenDebuggerIsAttached)
+                if (ap.DisablePreloadInBackgroundWhenDebuggerIsAttached)
                 {
                     if (System.Diagnostics.Debugger.IsAttached)
                     {
@@ -1205,8 +1213,8 @@ namespace DentalConfig
                     Stopwatch w = new Stopwatch();
                     w.Start();
                     Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache running ...");
-                    string appdir = ConfigBase.ApplicationSettings.AppDir;
-                    if (ConfigBase.ApplicationSettings == null || !Directory.Exists(ConfigBase.ApplicationSettings.AppDir))
+                    string appdir = ap.AppDir;
+                    if (ap == null || !Directory.Exists(ap.AppDir))
                         return;
                     List<string> dirs = new List<string>();
                     foreach (string d in Directory.EnumerateDirectories(appdir))
@@ -1322,7 +1330,7 @@ namespace DentalConfig
             set { _dentalNotation = value; }
         }
 
-        public string CommandLineUpperCase { get { return Environment.CommandLine.ToUpperInvariant(); } }
+        public string CommandLineUpperCase { get { return CommandLine.ToUpperInvariant(); } }
 
         /// <summary>
         /// Gets the command line files.
@@ -2448,7 +2456,7 @@ namespace DentalConfig
                 {
                     try
                     {
-                        expandedPath = Path.GetFullPath(Path.Combine(ConfigBase.ApplicationSettings.AppDir, expandedPath));
+                        expandedPath = Path.GetFullPath(Path.Combine(AppDirStatic, expandedPath));
                     }
                     catch (Exception exc)
                     {
@@ -3055,7 +3063,7 @@ namespace DentalConfig
 
             if (ap.PrefetchAppDirFolderStructureToWindowsCacheOnStart && !ap.PrefetchAppDirFolderStructureToWindowsCacheOnStartMainWindowWillCallRun)
             {
-                RunPrefetchAppDirFolderStructureToWindowsCache();
+                RunPrefetchAppDirFolderStructureToWindowsCache(ap);
             }
 
             DentalGUIHelper.HourGlassHolder.HandleIsCursorSupressedDueToTouchScreenOrPen = ap.TouchScreenHourglassHandling;

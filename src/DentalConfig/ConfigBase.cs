@@ -831,7 +831,12 @@ namespace DentalConfig
 				// target path is the current directory
 				string baseDir = System.IO.Path.GetFullPath(relDir).ToLowerInvariant();
 				baseDir = baseDir.Trim(new char[] { '\\' });
-				int idx = pathFull.ToLowerInvariant().IndexOf(baseDir);
+				// the base folder must start the path (after the leading backslashes of a UNC path) and end at a separator
+				string pathLower = pathFull.ToLowerInvariant();
+				int idx = pathLower.Length - pathLower.TrimStart('\\').Length;
+				int end = idx + baseDir.Length;
+				if (string.CompareOrdinal(pathLower, idx, baseDir, 0, baseDir.Length) != 0 || (end < pathLower.Length && pathLower[end] != '\\' && pathLower[end] != '/'))
+					idx = -1;
 				if (idx >= 0)
 				{
 					path = pathFull.Substring(idx + baseDir.Length);

@@ -71,7 +71,8 @@ namespace DentalConfig
                 DataType = datatype,
                 FileFilterKeyword = ffKeyword,
                 SkipInLoadDialog = skipInLoadDialog,
-				IOMode = ioMode
+				IOMode = ioMode,
+				WriteOnly = ioMode == IOMode.Write
             };
 		}
 

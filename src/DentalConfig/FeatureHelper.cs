@@ -253,7 +253,7 @@ namespace DentalConfig
         {
             var now = system.DateTime.Now;
             system.DateTime? dt;
-            return ((_checkDelegate(this.FeatureName, out dt) && (!dt.HasValue || dt.Value < now)) ^ this.Negate);
+            return ((_checkDelegate(this.FeatureName, out dt) && (!dt.HasValue || dt.Value > now)) ^ this.Negate);
         }
     }
 }

@@ -111,15 +111,18 @@ namespace DentalConfig
             {
                 case DentalNotation.UniversalNumberingSystem:
                     int currentUniversalNumberingSystemTranslationToReturn = toothNumberFDI;
-                    FDIToUniversalNumberingSystemTranslationTable.TryGetValue(toothNumberFDI, out currentUniversalNumberingSystemTranslationToReturn);
+                    if (!FDIToUniversalNumberingSystemTranslationTable.TryGetValue(toothNumberFDI, out currentUniversalNumberingSystemTranslationToReturn))
+                        return toothNumberFDI.ToString();
                     return currentUniversalNumberingSystemTranslationToReturn.ToString();
                 case DentalNotation.Palmer:
                     string currentPalmerTranslationToReturn = toothNumberFDI.ToString();
-                    FDIToPalmerNumberingSystemTranslationTable.TryGetValue(toothNumberFDI, out currentPalmerTranslationToReturn);
+                    if (!FDIToPalmerNumberingSystemTranslationTable.TryGetValue(toothNumberFDI, out currentPalmerTranslationToReturn))
+                        return toothNumberFDI.ToString();
                     return currentPalmerTranslationToReturn;
                 case DentalNotation.PalmerDigital:
                     string currentPalmerDigitalTranslationToReturn = toothNumberFDI.ToString();
-                    FDIToPalmerDigitalNumberingSystemTranslationTable.TryGetValue(toothNumberFDI, out currentPalmerDigitalTranslationToReturn);
+                    if (!FDIToPalmerDigitalNumberingSystemTranslationTable.TryGetValue(toothNumberFDI, out currentPalmerDigitalTranslationToReturn))
+                        return toothNumberFDI.ToString();
                     return currentPalmerDigitalTranslationToReturn;
                 case DentalNotation.FDITwoDigit:
                 default:

@@ -107,20 +107,28 @@ namespace DentalConfig
         }
 
         // Pattern used to parse the Config File:
-        // Works with empty sections, comment handling, and does not break if major spacing violations are found (otherwise depricated)
+        // Works with empty sections, comment lines (; or #), trailing # comments and blanks around keys and values
+        private const String KeyValuePattern = @"
+                                   [ \t]*(?![\[;\#\s])          # Blanks, then anything but a section, a comment or an empty line
+                                   (?<Key>[^=\r\n]*?)            # Any text before the =, matched few as possible
+                                   [ \t]*=[ \t]*                 # Get the = now, without the blanks around it
+                                   (?<Value>[^\r\n]*?)           # The value, without trailing blanks
+                                   [ \t]*(?:[ \t]\#[^\r\n]*)?     # and without a trailing comment
+                                   (?:\r?\n|\Z)                   # EOL or EOB
+                                   ";
         private static readonly String pattern = @"
-                                ^                           # Beginning of the line
-                                (((?:\[)                     # Section Start (optional)
-                                 (?<Section>[^\]]*)         # Actual Section text into Section Group
-                                 (?:\]))?                     # Section End then EOL/EOB (optional)
-                                 (?:[\r\n]{0,}|\Z))         # Match but don't capture the CRLF or EOB
-                                 (                          # Begin capture groups (Key Value Pairs)
-                                   (?!\[)                    # Stop capture groups if a [ is found; new section
-                                   (?<Key>[^=]*?)            # Any text before the =, matched few as possible
-                                   (?:=)                     # Get the = now
-                                   (?<Value>[^\r\n]*)        # Get everything that is not an Line Changes
-                                   (?:[\r\n]{0,4})           # WELRETRO \r\n
-                                  )+                        # End Capture groups";
+                                ^[ \t]*                     # Beginning of the line, blanks allowed before a section
+                                (?:
+                                 (?:\[)                     # Section Start
+                                 (?<Section>[^\]\r\n]*)       # Actual Section text into Section Group
+                                 (?:\])[^\r\n]*              # Section End, the rest of the line is a comment
+                                 (?:\r?\n|\Z)                # Match but don't capture the CRLF or EOB
+                                 (?:                         # Lines of the section until the next section:
+                                   [ \t]*(?:[;\#][^\r\n]*)?\r?\n   # an empty or comment line (skipped)
+                                  |" + KeyValuePattern + @"   # or a Key Value Pair
+                                 )*
+                                |(?:" + KeyValuePattern + @")+  # Key Value Pairs before the first section
+                                )";
         /// <summary>
         /// Property for all Section in the ini/config file
         /// </summary>

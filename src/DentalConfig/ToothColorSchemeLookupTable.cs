@@ -73,6 +73,14 @@ namespace DentalConfig
         /// </summary>
         public double GetMatching(string ColorNameFrom, string ColorNameTo, bool tryBackwards = true)
         {
+            return GetMatching(ColorNameFrom, ColorNameTo, tryBackwards, null);
+        }
+
+        /// <summary>
+        /// visitedColorNames holds the colours the indirect search already went through, so mutual entries end the search.
+        /// </summary>
+        private double GetMatching(string ColorNameFrom, string ColorNameTo, bool tryBackwards, HashSet<string> visitedColorNames)
+        {
             if (string.IsNullOrEmpty(ColorNameFrom)) return Double.NaN;
             if (string.IsNullOrEmpty(ColorNameTo)) return Double.NaN;
 
@@ -90,6 +98,12 @@ namespace DentalConfig
                 return Math.Max(a, b);
             }
             
+            if (visitedColorNames == null)
+            {
+                visitedColorNames = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+            }
+            visitedColorNames.Add(ColorNameFrom);
+
             var scheme =
                     Entries.FirstOrDefault(v => string.Equals(v.ColorName, ColorNameFrom, StringComparison.InvariantCultureIgnoreCase));
             if (scheme == null)
@@ -109,9 +123,9 @@ namespace DentalConfig
                 foreach (var entry in scheme.MatchList)
                 {
                     var entryOfEntry = Entries.FirstOrDefault(v => string.Equals(v.ColorName, entry.ColorName, StringComparison.InvariantCultureIgnoreCase));
-                    if (entryOfEntry != null)
+                    if (entryOfEntry != null && !visitedColorNames.Contains(entryOfEntry.ColorName))
                     {
-                        double result = GetMatching(entryOfEntry.ColorName, ColorNameTo, false);
+                        double result = GetMatching(entryOfEntry.ColorName, ColorNameTo, false, visitedColorNames);
                         if (!double.IsNaN(result))
                         {
                             result = Math.Min(entry.Matching, result);

@@ -29,7 +29,11 @@ namespace DentalConfig
 			const System.Globalization.NumberStyles floatStyle =
 				allowWhite | allowSign | allowDecimalPoint | allowThousands | allowExponent;
 
-			return Double.TryParse(str, floatStyle, System.Globalization.NumberFormatInfo.InvariantInfo, out value);
+			double parsed;
+			if (!Double.TryParse(str, floatStyle, System.Globalization.NumberFormatInfo.InvariantInfo, out parsed))
+				return false;
+			value = parsed;
+			return true;
 		}
 
 		public static string ToString(double value, int numberOfDecimals, bool showEachDigit = false)

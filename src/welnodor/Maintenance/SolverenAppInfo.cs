@@ -493,7 +493,7 @@ namespace welnodor.Maintenance
                     value,
                     DATE_FORMAT,
                     System.Globalization.CultureInfo.InvariantCulture,
-                    System.Globalization.DateTimeStyles.None,
+                    System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal,
                     out result))
                 {
                     this.RequestDate = result;
