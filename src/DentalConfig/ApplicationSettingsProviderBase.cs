@@ -2245,6 +2245,8 @@ namespace DentalConfig
             ErrorReporting.ReportURL = ap.ErrorReportingURL;
             ErrorReporting.ErrorEmail = ap.ErrorEmail;
             ErrorReporting.OnlyHandleExceptionsButDontShowWindow = ap.ErrorReportingOnlyHandleExceptionsButDontShowWindow;
+            ErrorReporting.ReportURLCheckCertificate = ap.ErrorReportingURLCheckCertificate;
+            ErrorReporting.IncludeLoadedOrUpdatedApplicationSettingValues = ap.ErrorReportingIncludeLoadedOrUpdatedApplicationSettingValues;
         }
 
         public string ErrorReportingWriteToFileAndExitForUnitTests = null;

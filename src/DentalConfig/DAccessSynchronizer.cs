@@ -266,7 +266,9 @@ namespace DentalConfig
                         app.Exit -= On_AppCurrent_Exit;
                         app.Exit += On_AppCurrent_Exit;
                     }
+                _initializedApp = app;
             }
+            DAccessSynchronizerDebugMutex |= ConfigBase.ApplicationSettings.DAccessSynchronizerDebugMutex;
 
             InitMutexOnce();
         }

@@ -945,6 +945,10 @@ namespace DentalConfig
             DateTime? packageDate = IsPackageInstalled(package.PackageName);
             bool noneedtocheckfiles = package.Files == null || package.Files.Count == 0;
             bool installed = noneedtocheckfiles || !checkFileExistence;
+            if (installed)
+            {
+                return (packageDate == null || packageDate <= DateTime.MinValue) ? VersionCheckResult.NotInstalled : VersionCheckResult.Installed;
+            }
 
             if (packageDate == null && !installed)
             {
@@ -1105,6 +1109,10 @@ namespace DentalConfig
                 }
                 else
                 {
+                    foreach (Package p in packageNameToPackageMapping.Values)
+                    {
+                        ProcessPackageInstallActionsIfRequired(p);
+                    }
                     return VersionCheckResult.Installed;
                 }
             }
@@ -1175,6 +1183,10 @@ namespace DentalConfig
             {
                 var packageNames = new List<string>(from p in newPackages select p.PackageName);
                 ProcessPackages(packageNames, true, true, true);
+                foreach (Package p in newPackages)
+                {
+                    ProcessPackageInstallActionsIfRequired(p);
+                }
                 return true;
             }
 

@@ -160,6 +160,7 @@ namespace DentalConfig
    buttonShowInExplorer.Text = ErrorReporting.ErrorReportOpenInExplorer;
    buttonCopy.Text = ErrorReporting.ErrorReportCopyToClipboard;
    buttonEmail.Text = ErrorReporting.ErrorReportEmailButton;
+   button1.Text = ErrorReporting.ErrorReportClose;
    // With ErrorText "x" and one pair a=1 the box ends as "x\r\n\r\n\r\na : 1\r\n".
    string errorText = "";
    if(ErrorText != null)

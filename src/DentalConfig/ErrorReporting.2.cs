@@ -293,7 +293,7 @@ namespace DentalConfig {
                 } else {
                     AddMetaData("WPFDpiScaling", wpfXScale.ToString("##0.00", CultureInfo.InvariantCulture));
                 }
-                if(Environment.CommandLine.Contains("/ErrorReportingTestShowReportDuringStart")) {
+                if(Environment.CommandLine.Contains("/ErrorReportingTestShowReportDuringStart") || ConfigBase.ApplicationSettings.ErrorReportingTestShowReportDuringStart) {
                     Application.Current.MainWindow.Dispatcher.BeginInvoke(new Action(() => { ReportError("ErrorReportingTestShowReportDuringStart"); }), DispatcherPriority.ApplicationIdle);
                 }
 
@@ -323,6 +323,8 @@ namespace DentalConfig {
                         } catch {
                         }
                         _LogFileWriter = null;
+                        InitLogFileWriter();
+                    } else if(_LogFileExternalWriterActionDelegate == null) {
                         InitLogFileWriter();
                     }
                 }
@@ -1179,6 +1181,7 @@ namespace DentalConfig {
                     {
                         var veryShortTextFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(Environment.GetCommandLineArgs()[0])) + "-crashreport-" + dt2s + ".txt";
                         File.WriteAllText(veryShortTextFile, veryShortTextReport);
+                        OnHandleExceptionEventHandlerShowWrittenCrashReportFileLocationForCurrentOrUpcomingShowErrorWindow(veryShortTextFile, null);
                     }
                 }
                 catch (Exception)
@@ -1279,16 +1282,21 @@ namespace DentalConfig {
                                 Monitor.Exit(_HandleExceptionLocker);
                             }
                         }
+                        else
+                        {
+                            // another thread's report is showing: save now, the action is not shown with it
+                            InvokeActionToDoASAP(do_thisCustomSaveActionASAP);
+                        }
                     }
                     catch (Exception)
                     {
                     }
                 }
             } finally {
+                Interlocked.Decrement(ref _HandleExceptionIsRunning);
                 if(!IsEnabled && !wasHandled && ThrowUnhandledAfterHandleExceptionIfErrorReportingIsDisabledForUnitTests) {
                     throw new Exception(("HandleException triggering exception: " + e) ?? "null", e);
                 }
-                Interlocked.Decrement(ref _HandleExceptionIsRunning);
             }
         }
 
@@ -1478,8 +1486,18 @@ namespace DentalConfig {
         }
 
         private static bool _ShowErrorIsRunning = false;
+        private static void InvokeActionToDoASAP(Action actionToDoASAP) {
+            if(actionToDoASAP != null) {
+                try {
+                    actionToDoASAP.Invoke();
+                } catch(Exception) {
+                }
+            }
+        }
+
         private static void ShowError(NameValueCollection nv, Action actionToDoASAP) {
             if(_ShowErrorIsRunning) {
+                InvokeActionToDoASAP(actionToDoASAP);
                 return;
             }
             if(nv == null || OnlyHandleExceptionsButDontShowWindow) {
@@ -1493,6 +1511,7 @@ namespace DentalConfig {
                 return;
             }
             if((DateTime.Now - _ShowErrorLastTime).TotalMilliseconds < 1000 * 5) { // max every 5 seconds
+                InvokeActionToDoASAP(actionToDoASAP);
                 return;
             }
             _ShowErrorLastTime = DateTime.Now;
@@ -1674,7 +1693,7 @@ namespace DentalConfig {
             r += Environment.NewLine;
             r += "------------- START OF DETAILED INFO---------------------------";
             r += Environment.NewLine;
-            var nv = GenerateReportErrorInfo("Show SystemInformation in Settings Window (No Error)", customarguments, exc, wasHandled);
+            var nv = GenerateReportErrorInfo(errorText ?? "Show SystemInformation in Settings Window (No Error)", customarguments, exc, wasHandled);
             if (nv != null) {
                 foreach(var key in nv.AllKeys) {
                     r += key + " : " + nv.Get(key) + Environment.NewLine;

@@ -73,65 +73,40 @@ namespace DentalConfig.FileFilters
                 .Distinct(System.StringComparer.InvariantCultureIgnoreCase)
                 .ToList(); // make that syntactic there are no double entries
 
-            if (NewestOnly && ConsiderUpperAndLowerBeDifferentData)
+            if (NewestOnly)
             {
-                if (AssumeChronologicalSorting) // latest element is at the begin of the list
+                // the newest file: the highest name when file names are chronological, else the latest write time
+                System.Func<IEnumerable<string>, string> newest = files => AssumeChronologicalSorting
+                    ? files.OrderByDescending(f => Path.GetFileName(f), System.StringComparer.OrdinalIgnoreCase).FirstOrDefault()
+                    : files.OrderByDescending(f => File.GetLastWriteTimeUtc(f)).FirstOrDefault();
+
+                if (!ConsiderUpperAndLowerBeDifferentData)
                 {
-                    matchesByDirSearch = matchesByDirSearch.OrderByDescending(k => k.ToLowerInvariant())
-                                                           .ToList();
+                    string newestFile = newest(matchesByDirSearch);
+                    matchesByDirSearch = newestFile == null ? new List<string>() : new List<string> { newestFile };
                 }
-
-                var afterCheckUpperJaw = matchesByDirSearch
-                    .Where(f => Path.GetFileNameWithoutExtension(f)
-                                    .ToLowerInvariant()
-                                    .Contains("-upperjaw"))
-                    .ToList();
-                var afterCheckLowerJaw = matchesByDirSearch
-                    .Where(f => Path.GetFileNameWithoutExtension(f)
-                                    .ToLowerInvariant()
-                                    .Contains("-lowerjaw"))
-                    .ToList();
-                var afterCheckOtherJawData = matchesByDirSearch
-                    .Except(afterCheckUpperJaw.Union(afterCheckLowerJaw)).ToList();
-
-                matchesByDirSearch = new List<string>();
-
-                // take the newest file as valid data, check for upper and lower jaw separately
-                string filterForUpper = afterCheckUpperJaw.FirstOrDefault();
-                string filterForLower = afterCheckLowerJaw.FirstOrDefault();
-                string filterForOthers = afterCheckOtherJawData.FirstOrDefault();
-
-                if (filterForUpper != null || filterForLower != null)
+                else
                 {
-                    if (filterForOthers != null)
-                    {
-                        if (AssumeChronologicalSorting) // at begin of list are the newest files
-                        {
-                            if (filterForUpper != null && filterForLower != null
-                                && filterForOthers.CompareTo(filterForUpper) > 0
-                                && filterForOthers.CompareTo(filterForLower) > 0)
-                            {
-                                // when we have a filter for common data other data, then
-                                // take it because this is newer than our jaw information filter
-                                matchesByDirSearch.Add(filterForOthers);
-                            }
-                            else
-                            {
-                                // There is a filter for upper jaw data relevant
-                                if (filterForUpper != null && filterForUpper.CompareTo(filterForOthers) > 0)
-                                    matchesByDirSearch.Add(filterForUpper);
+                    var afterCheckUpperJaw = matchesByDirSearch
+                        .Where(f => Path.GetFileNameWithoutExtension(f)
+                                        .ToLowerInvariant()
+                                        .Contains("-upperjaw"))
+                        .ToList();
+                    var afterCheckLowerJaw = matchesByDirSearch
+                        .Where(f => Path.GetFileNameWithoutExtension(f)
+                                        .ToLowerInvariant()
+                                        .Contains("-lowerjaw"))
+                        .ToList();
+                    var afterCheckOtherJawData = matchesByDirSearch
+                        .Except(afterCheckUpperJaw.Union(afterCheckLowerJaw)).ToList();
 
-                                // There is a filter for lower jaw data relevant
-                                if (filterForLower != null && filterForLower.CompareTo(filterForOthers) > 0)
-                                    matchesByDirSearch.Add(filterForLower);
-                            }
-                        }
-                    }
-                    else
-                    {
-                        if (filterForUpper != null) matchesByDirSearch.Add(filterForUpper);
-                        if (filterForLower != null) matchesByDirSearch.Add(filterForLower);
-                    }
+                    // for each jaw the newest of its own files and the data of both jaws
+                    string filterForUpper = newest(afterCheckUpperJaw.Concat(afterCheckOtherJawData));
+                    string filterForLower = newest(afterCheckLowerJaw.Concat(afterCheckOtherJawData));
+                    matchesByDirSearch = new[] { filterForUpper, filterForLower }
+                        .Where(f => f != null)
+                        .Distinct(System.StringComparer.InvariantCultureIgnoreCase)
+                        .ToList();
                 }
             }
 

@@ -120,7 +120,7 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
             {
                 // Matches case-insensitively and only as a space-delimited word, so an argument
                 // such as /RegisterX does not count.
-                return Environment.CommandLine.ToUpperInvariant().Contains(" /Register ".ToUpperInvariant());
+                return (Environment.CommandLine + " ").ToUpperInvariant().Contains(" /Register ".ToUpperInvariant());
             }
         }
 
@@ -128,7 +128,7 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
         {
             get
             {
-                return Environment.CommandLine.ToUpperInvariant().Contains(" /Unregister ".ToUpperInvariant());
+                return (Environment.CommandLine + " ").ToUpperInvariant().Contains(" /Unregister ".ToUpperInvariant());
             }
         }
     }

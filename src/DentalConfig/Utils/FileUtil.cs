@@ -709,7 +709,15 @@ namespace DentalConfig.Utils
                 path = MakeUNC(path).TrimEnd('\\');
                 if (recursively)
                 {
-                    for (int pos = path.IndexOf('\\', Math.Max(4, path.IndexOf(":") + 2)); pos >= 0; pos = path.IndexOf('\\', pos + 1))
+                    int start = Math.Max(4, path.IndexOf(":") + 2);
+                    if (path.StartsWith(@"\\") && !path.StartsWith(@"\\?\"))
+                    {
+                        // a network path: server and share exist already, start below them
+                        int shareSeparator = path.IndexOf('\\', 2);
+                        int afterShare = shareSeparator < 0 ? -1 : path.IndexOf('\\', shareSeparator + 1);
+                        start = afterShare < 0 ? path.Length : afterShare + 1;
+                    }
+                    for (int pos = path.IndexOf('\\', start); pos >= 0; pos = path.IndexOf('\\', pos + 1))
                     {
                         var pth = path.Substring(0, pos);
                         if (!DirectoryExists(pth))

@@ -41,7 +41,7 @@ namespace DentalConfig.Utils
                 _skip = true;
             }
             else if (
-                prefix == null && (localName == "type" || localName == "d3p1" || localName == "d2p1"))
+                prefix == null && ((localName == "type" && ns == "http://www.w3.org/2001/XMLSchema-instance") || localName == "d3p1" || localName == "d2p1"))
             {
                 _skip = true;
             }

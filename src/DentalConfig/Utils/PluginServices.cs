@@ -161,6 +161,7 @@ namespace DentalConfig.Utils
                 return false;
             }
 
+            bool implementingClassFound = false;
             foreach (Type pluginType in pluginTypes)
             {
                 if (pluginType.IsPublic)
@@ -173,21 +174,24 @@ namespace DentalConfig.Utils
                             Type ItfType = pluginType.GetInterface(requestType.ToString(), true);
                             if (ItfType != null)
                             {
+                                implementingClassFound = true;
                                 Type dup = excludes.FirstOrDefault(currType => currType.ToString() == pluginType.ToString());
                                 if (dup != null)
                                     continue;
 
                                 return true;
                             }
-                            
-                            if (!allowThrowError)
-                                ErrorReporting.HandleException(new PluginCompatibilityException(assemblyPath, requestType), true);
-                            else
-                                throw new PluginCompatibilityException(assemblyPath, requestType);
-                            ItfType = null;
                         }
                     }
                 }
+            }
+            // reported only when no public class of the assembly implements the interface
+            if (!implementingClassFound)
+            {
+                if (!allowThrowError)
+                    ErrorReporting.HandleException(new PluginCompatibilityException(assemblyPath, typeof(T)), true);
+                else
+                    throw new PluginCompatibilityException(assemblyPath, typeof(T));
             }
             assemblyInst = null;
             return false;

@@ -62,7 +62,7 @@ namespace DentalConfig.Utils
 
             try {                
                 XmlWriterSettings settings = new XmlWriterSettings {
-                    Indent = false, OmitXmlDeclaration = true,
+                    Indent = false, OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false),
                 };
 
                 var ms = new MemoryStream();
