@@ -8,7 +8,18 @@ namespace DentalConfig.GenericLibrary {
   public abstract class FilteredLibraryBase<T>:INotifyPropertyChanged,IFilteredLibrary where T:class {
     IGenericLibrary<T> _LibraryToFilter;
     public Type LibraryObjectType{get{return typeof(T);}}
-    public IGenericLibraryBase LibraryToFilter{get{return _LibraryToFilter;}set{_LibraryToFilter=value as IGenericLibrary<T>;}}
+    public IGenericLibraryBase LibraryToFilter{get{return _LibraryToFilter;}set{
+        if(_LibraryToFilter!=null) {
+          _LibraryToFilter.PropertyChanged-=LibraryToFilter_PropertyChanged;
+        }
+        _LibraryToFilter=value as IGenericLibrary<T>;
+        if(_LibraryToFilter!=null) {
+          _LibraryToFilter.PropertyChanged+=LibraryToFilter_PropertyChanged;
+        }
+        if(ActiveFilters!=null) {
+          UpdateEntries();
+        }
+      }}
     protected abstract KeywordAndDisplayInformation? DisplayInformationOfLevel(T s,int level);
     List<T> filteredEntries=new List<T>();
     public IEnumerable<T> FilteredEntries{get{return filteredEntries;}}
@@ -54,7 +65,6 @@ namespace DentalConfig.GenericLibrary {
       _SelectedValues=new KeywordAndDisplayInformation?[MaxLevel+1];
       _lastSelectedValues=new KeywordAndDisplayInformation?[MaxLevel+1];
       LibraryToFilter=libraryToFilter;
-      _LibraryToFilter.PropertyChanged+=LibraryToFilter_PropertyChanged;
       ActiveFilters=new List<Func<T,bool>>();
       TryToSelectSameSubValue=false;
       UpdateEntries();
@@ -233,6 +243,7 @@ namespace DentalConfig.GenericLibrary {
       }
     }
     public void SelectNext(int numLevelsSelectedFromCode=0,int numLevelsUserSelectable=-1) {
+      var oldAutoSelectLastSubentries=AutoSelectLastSubentries;
       var oldAutoSelectFirstSubentries=AutoSelectFirstSubentries;
       var oldTryToSelectSameSubValue=TryToSelectSameSubValue;
       try {
@@ -253,6 +264,7 @@ namespace DentalConfig.GenericLibrary {
         }
         SelectNextInternal(forLevel,numLevelsSelectedFromCode);
       } finally {
+        AutoSelectLastSubentries=oldAutoSelectLastSubentries;
         AutoSelectFirstSubentries=oldAutoSelectFirstSubentries;
         TryToSelectSameSubValue=oldTryToSelectSameSubValue;
       }
@@ -368,7 +380,8 @@ namespace DentalConfig.GenericLibrary {
           filteredEntries.Add(e);
         }
       }
-      RaisePropertyChanged("Entries");
+      RaisePropertyChanged("FilteredEntries");
+      RaisePropertyChanged("FilteredObjects");
       RaisePropertyChanged("LibraryNames");
       if(!IsMixedSelection && !IgnoreSelectedInFilter) {
         var oldvalues=_SelectedValues.ToArray();

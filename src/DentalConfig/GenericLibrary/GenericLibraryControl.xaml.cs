@@ -56,8 +56,8 @@ namespace DentalConfig.GenericLibrary
 
         public GenericLibraryControl(IFilteredLibrary library)
         {
-            this.Library = library;
             this.InitializeComponent();
+            this.Library = library;
         }
 
         #region Properties

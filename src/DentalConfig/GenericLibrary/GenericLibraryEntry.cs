@@ -246,15 +246,16 @@ namespace DentalConfig.GenericLibrary
             foreach (GenericLibraryEntry<T> genericChild in current._childs)
             {
                 var ValidatbleChild = genericChild.TargetDataStructure as IValidatable;
+                bool duplicateChild = duplicateFoundInChilds;
                 if (ValidatbleChild != null)
                 {
                     if (foundKeywordGroups.Contains(ValidatbleChild.Keywords[genericChild.Level]))
                     {
-                        duplicateFoundInChilds = true;
+                        duplicateChild = true;
                     }
                     foundKeywordGroups.Add(ValidatbleChild.Keywords[genericChild.Level]);
                 }
-                if (duplicateFoundInChilds)
+                if (duplicateChild)
                 {
                     duplicateEntries.AddRange(BuildLibrary(genericChild, ref duplicateEntries, camdescriptorsForDuplicateDetection,
                         null, rcache));
@@ -353,6 +354,7 @@ namespace DentalConfig.GenericLibrary
 
         public bool LoadFromMemory(LibraryFileLoadedFromDisk loadedLibraryCopyWithStoredContent)
         {
+            _IsSignedConfigCache = null;
             if (loadedLibraryCopyWithStoredContent == null)
             {
                 return false;
@@ -517,7 +519,7 @@ namespace DentalConfig.GenericLibrary
                 && !LoadedFromFileInfo.FailedToLoad)
             {
                 string concatParts = "";
-                foreach (var additionalType in (TargetDataStructure as ILibraryEntryWithSignature).GenericLibraryEntryTypes.Skip(1))
+                foreach (var additionalType in (TargetDataStructure as ILibraryEntryWithSignature).GenericLibraryEntryTypes.Where(t => t != typeof(T)))
                 {
                     var type = typeof(GenericLibraryEntry<>).MakeGenericType(new Type[] { additionalType });
                     object lib = Activator.CreateInstance(type, new object[] { Root.LibraryTypeString });
@@ -720,7 +722,7 @@ namespace DentalConfig.GenericLibrary
             foreach (var pi in GenericLibraryEntry<T>._propertiesWithRenamingAttribute)
             {
                 var attr = pi.GetCustomAttribute<RenamingAttribute>(false);
-                if (attr.Level == depth)
+                if (attr.Level == depth && attr.XmlStringToRename != pi.Name)
                 {
                     var nodelist = xmlDocument.GetElementsByTagName(readOrWrite ? attr.XmlStringToRename : pi.Name);
                     while (nodelist != null && nodelist.Count > 0)

@@ -145,18 +145,19 @@ namespace DentalConfig.GenericLibrary
 
                 if (IsFileSpecific)
                 {
-                    if (filename == "?")
-                        filename = "";
-                    
-                    try
+                    // A placeholder file "?" gets no file label.
+                    if (this.Filename != "?")
                     {
-                        // Only the last path segment is shown. If GetFileName throws on a
-                        // malformed path, the name stays empty and the file label is left out.
-                        filename = System.IO.Path.GetFileName(this.Filename);
-                    }
-                    catch(Exception)
-                    {
+                        try
+                        {
+                            // Only the last path segment is shown. If GetFileName throws on a
+                            // malformed path, the name stays empty and the file label is left out.
+                            filename = System.IO.Path.GetFileName(this.Filename);
+                        }
+                        catch(Exception)
+                        {
 
+                        }
                     }
 
                     if (filename != "")

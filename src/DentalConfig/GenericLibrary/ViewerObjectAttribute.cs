@@ -79,11 +79,12 @@ namespace DentalConfig.GenericLibrary
             {
                 MemberInfo currentMember = m;
                 var attrib = currentMember.GetCustomAttribute(typeof(ViewerObjectAttribute), true) as ViewerObjectAttribute;
-                // If the named member is not in the cached list, currentMember becomes null, no
-                // value is read and the member adds nothing.
+                // The named member is looked up on the entry type, marked or not; if it does not
+                // exist, currentMember becomes null, no value is read and the member adds nothing.
                 if (attrib != null &&
                     !string.IsNullOrEmpty(attrib.PropertyWithFilename))
-                    currentMember = _MembersCache[entryType].Where(m2 => m2.Name == attrib.PropertyWithFilename).FirstOrDefault();
+                    currentMember = (MemberInfo)_ReflectionCache.GetProperty(entryType, attrib.PropertyWithFilename, BindingFlags.Public | BindingFlags.Instance)
+                        ?? _ReflectionCache.GetFields(entryType, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(f => f.Name == attrib.PropertyWithFilename);
 
                 object value = null;
                 if (currentMember is FieldInfo)
