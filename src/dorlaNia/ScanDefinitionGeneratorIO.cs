@@ -60,7 +60,7 @@ namespace dorlaNia
             scanTypeList.Add(ScanDataType.ScanAbutment);
 
             // apply pattern scan
-            CreateWaxupScanDefinitions(scanDefList, null);
+            CreateWaxupScanDefinitions(scanDefList, DisplayDieIdFromDieId);
             scanTypeList.Add(ScanDataType.Waxup);
 
             // using the buccal scan the teeth in active it can be done before preperation scan
@@ -443,7 +443,7 @@ namespace dorlaNia
                 teethString = IScanDefinitionGenerator.GetTeethNumberLocalized(situScanDefinition.Teeth);
                 var isTemp = teethString.Count == 1;
                 situScanDefinition.Description = ConfigBase.Translation["PatientSitu.Lower"];
-                situScanDefinition.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.SituScan.Upper"], ListUtils.ListAsString(teethString, " "));
+                situScanDefinition.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.SituScan.Lower"], ListUtils.ListAsString(teethString, " "));
                 situScanDefinition.ScanDataType = ScanDataType.Situ;
                 situScanDefinition.ColorKeyForAll = "Scan.Situ";
                 scanDefList.Add(situScanDefinition);

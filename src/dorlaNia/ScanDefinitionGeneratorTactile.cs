@@ -276,7 +276,7 @@ namespace dorlaNia
                             Strategy = GetScanTypeForLower(Treatment, ScanType.OverviewScan),
                             Teeth = teethToOverview,
                             Description = ConfigBase.Translation["InsertFullModel.Lower"],
-                            FileNameUserFriendly = ConfigBase.Translation[IScanDefinitionGenerator.GetScanDescriptionForUpper(Treatment, "FileName.OverviewScan.Lower")],
+                            FileNameUserFriendly = ConfigBase.Translation[IScanDefinitionGenerator.GetScanDescriptionForLower(Treatment, "FileName.OverviewScan.Lower")],
                             ScanDataType = ScanDataType.Overview
                         };
                         scanDefList.Add(scanDef);
@@ -343,6 +343,7 @@ namespace dorlaNia
             ExtendedScanDefinition scanDef = new ExtendedScanDefinition()
             {
                 Strategy = ScanType.PreparationScan,
+                ScanDataType = ScanDataType.Preparation,
                 OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + DentalProjectNaming.MESH_EXT
             };
 
@@ -614,7 +615,7 @@ namespace dorlaNia
         /// <param name="scanDefList">The scan def list.</param>
         private void CreateScanAbutmentScanDefinitions(List<ExtendedScanDefinition> scanDefList)
         {
-
+            sdgImplantOnly.DieIdConverter = DieIdConverter;
             sdgImplantOnly.CreateScanAbutmentScanDefinitions(scanDefList);
         }
 
@@ -812,10 +813,8 @@ namespace dorlaNia
         {
             if (WorkingCopy.IsMultiDieTreatment && WorkingCopy.IsSeparateGingivaScanRequiredLower)
             {
-                foreach (Model.Tooth tooth in WorkingCopy.SeparateGingivaScanTeethLower)
-                {
-                    scanDefList.Add(CreateSingleGingivaScanDefinition(tooth));
-                }
+                // CreateGingivaScanDefinitions already added the single gingiva scan of each die
+                return;
             }
             else
             {
