@@ -52,6 +52,17 @@ namespace DentalGUIHelper
 			if (_KeyEnterDownCommand == null) { _KeyEnterDownCommand = new RelayCommand(CommandBindingKeyEnterDownCommand_Executed); }
 			InitializeComponent();
 			this.DataContext = this;
+			// components are bytes: 0..255 without decimals, alpha starts opaque
+			foreach (var slider in new[] { vsRedFraction, vsGreenFraction, vsBlueFraction, vsAlpha })
+			{
+				slider.ConfigureSlider(0, 255, slider == vsAlpha ? 255 : 0, false);
+				slider.Decimals = 0;
+				slider.ValueChanged += ValueSliderChanged;
+			}
+			vsRedFraction.Description = "R";
+			vsGreenFraction.Description = "G";
+			vsBlueFraction.Description = "B";
+			vsAlpha.Description = "A";
 			UpdateColor((byte)vsAlpha.Value.Value, (byte)vsRedFraction.Value.Value, (byte)vsGreenFraction.Value.Value, (byte)vsBlueFraction.Value.Value);
 
 			// Initialize the timer which is used to remove the warning message:

@@ -51,6 +51,9 @@ namespace DentalGUIHelper
         public ColorPickerHSL()
         {
             InitializeComponent();
+            H.OnColorChanged += SliderChanged;
+            S.OnColorChanged += SliderChanged;
+            L.OnColorChanged += SliderChanged;
 
             S.Value = 1f;
 

@@ -33,6 +33,9 @@ namespace DentalGUIHelper
         public ColorPickerRGB()
         {
             InitializeComponent();
+            R.OnColorChanged += SliderChanged;
+            G.OnColorChanged += SliderChanged;
+            B.OnColorChanged += SliderChanged;
             UpdateSliders();
         }
         void UpdateSliders()

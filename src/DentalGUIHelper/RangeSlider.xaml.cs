@@ -20,7 +20,12 @@ namespace DentalGUIHelper
             {
                 if (_presets != value)
                 {
+                    if (_presets != null)
+                    {
+                        _presets.CollectionChanged -= Presets_CollectionChanged;
+                    }
                     _presets = value;
+                    ((RepeatButton)this.Resources["btnContextMenu"]).ContextMenu.ItemsSource = _presets;
                     if (_presets != null)
                     {
                         _presets.CollectionChanged -= Presets_CollectionChanged;
@@ -71,6 +76,7 @@ namespace DentalGUIHelper
 
             LowerSlider.Loaded += OnLoaded;
             UpperSlider.Loaded += OnLoaded;
+            LowerSlider.Loaded += LowerSlider_Loaded;
 
             LowerSlider. EnsureWheelEvent();
 
@@ -80,7 +86,7 @@ namespace DentalGUIHelper
             buttonMinMaxReset.ContextMenu.DisplayMemberPath = "Name";
             Presets.CollectionChanged -= Presets_CollectionChanged;
             Presets.CollectionChanged += Presets_CollectionChanged;
-            
+            Presets_CollectionChanged(null, null);
         }
 
         void Presets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -101,10 +107,13 @@ namespace DentalGUIHelper
                 {
                     if (!double.IsNaN(p.LValue) && !double.IsNaN(p.RValue))
                     {
-                        MinSlider = AbsoluteMin;
-                        MaxSlider = AbsoluteMax;
-
+                        // lock first, so Reset keeps its target; fixed bounds (NaN limits) stay as they are
                         LockDefaultMinMax = true;
+                        if (!double.IsNaN(AbsoluteMin))
+                            MinSlider = AbsoluteMin;
+                        if (!double.IsNaN(AbsoluteMax))
+                            MaxSlider = AbsoluteMax;
+
                         if (p.LValue < AbsoluteMin)
                             LowerValue = AbsoluteMin;
                         else
@@ -220,7 +229,7 @@ namespace DentalGUIHelper
             var actualSlider = sender as ValueSliderAdapter;
             if (actualSlider == null)
                 return;
-            if (!IsFocused && !actualSlider.Slider.IsFocused)
+            if (!AllowMouseWheelWithoutFocus && !IsFocused && !actualSlider.Slider.IsFocused)
                 return;
             if (LowerSlider == null || UpperSlider == null)
                 return;
@@ -310,7 +319,7 @@ namespace DentalGUIHelper
         {
             LowerSlider.DisableProgressIndicator();
             var but = (RepeatButton)this.Resources["btnContextMenu"];            
-            LowerSlider.RearrangeSpinBoxes((but!=null && but.IsVisible)?(-but.Width-but.Margin.Right+10):10);
+            LowerSlider.RearrangeSpinBoxes((but!=null && but.IsVisible)?(-but.ActualWidth-but.Margin.Right+10):10);
         }
 
         void UpperSlider_Loaded(object sender, RoutedEventArgs e)
@@ -818,9 +827,9 @@ namespace DentalGUIHelper
         public event RangeSliderChangedEventHandler RangeChanged;
         void ValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
+            OnSliderChanged(sender, e);
             if (RangeChanged != null)
             {
-                OnSliderChanged(sender, e);
                 RangeChanged(this, LowerValue, UpperValue);
             }
         }
@@ -890,35 +899,43 @@ namespace DentalGUIHelper
             // Create MessageBox messages and question and show it.
 
             List<MultiMessageBoxItemData> mmbiData = new List<MultiMessageBoxItemData>();
+            // the action of each entry: 0 adjust, 1 accept, 2 ignore; entries are left out as needed
+            List<int> mmbiActions = new List<int>();
 
             if (MinimalSpanBetweenSliders > 0.000)
             {
                 if (!double.IsNaN(adaptedLowerValue) && !double.IsNaN(adaptedUpperValue))
                 {
+                    mmbiActions.Add(0);
                     mmbiData.Add(new MultiMessageBoxItemData(ConfigBase.Translation["AdjustNewValue"],
                         ConfigBase.Translation.StringFormat("RangeSliderNewRange.Message", adaptedLowerValue, adaptedUpperValue),
                         (System.Windows.Media.ImageSource)ConfigBase.Icon["Ok.Icon"]));
                 }
                 if (!double.IsNaN(newRangeLowerBound) && !double.IsNaN(newRangeUpperBound))
                 {
+                    mmbiActions.Add(1);
                     mmbiData.Add(new MultiMessageBoxItemData(ConfigBase.Translation["AcceptNewValue"],
                         ConfigBase.Translation.StringFormat("RangeSliderNewRange.Message", newRangeLowerBound, newRangeUpperBound),
                         (System.Windows.Media.ImageSource)ConfigBase.Icon["Ok.Icon"]));
                 }
+                mmbiActions.Add(2);
                 mmbiData.Add(new MultiMessageBoxItemData(ConfigBase.Translation["IgnoreAndContinue"],
                     ConfigBase.Translation["Discard"], (System.Windows.Media.ImageSource)ConfigBase.Icon["Cancel.Icon"]));
             }
             else
             {
+                mmbiActions.Add(0);
                 mmbiData.Add(new MultiMessageBoxItemData(ConfigBase.Translation["AdjustNewValue"],
                     ConfigBase.Translation.StringFormat("RangeSliderNewRange.Message", constractedLowerValue, ExtendedMode ? constractedLowerValue + 1 : constractedLowerValue),
                     (System.Windows.Media.ImageSource)ConfigBase.Icon["Ok.Icon"]));
                 if (constractedLowerValue != constractedUpperValue)
                 {
+                    mmbiActions.Add(1);
                     mmbiData.Add(new MultiMessageBoxItemData(ConfigBase.Translation["AcceptNewValue"],
                         ConfigBase.Translation.StringFormat("RangeSliderNewRange.Message", constractedUpperValue, ExtendedMode ? constractedUpperValue + 1 : constractedUpperValue),
                         (System.Windows.Media.ImageSource)ConfigBase.Icon["Ok.Icon"]));
                 }
+                mmbiActions.Add(2);
                 mmbiData.Add(new MultiMessageBoxItemData(ConfigBase.Translation["IgnoreAndContinue"],
                     ConfigBase.Translation["Discard"], (System.Windows.Media.ImageSource)ConfigBase.Icon["Cancel.Icon"]));
             }
@@ -926,8 +943,9 @@ namespace DentalGUIHelper
             int result = MultiMessageBox.Show(slider == LowerSlider ?
                 ConfigBase.Translation["RangeSliderThresholdToHighWarning.Message"] :
                 ConfigBase.Translation["RangeSliderThresholdToLowWarning.Message"], mmbiData);
+            int action = result >= 0 && result < mmbiActions.Count ? mmbiActions[result] : -1;
 
-            switch (result)
+            switch (action)
             {
                 case 0:
                     if (slider == LowerSlider)

@@ -54,9 +54,10 @@ namespace DentalGUIHelper
             }
             set
             {
-                tbContent.Text = value;
-                // Stores the baseline that the KeyDown handler compares against.
+                // Stores the baseline that the TextChanged handler compares against, first, so
+                // setting the value from code is not reported as an edit.
                 _oldContent = value;
+                tbContent.Text = value;
             }
         }
 
@@ -74,16 +75,15 @@ namespace DentalGUIHelper
             InitializeComponent();
 
             // Add the event
-            tbContent.KeyDown += new KeyEventHandler(tbContent_KeyDown);
+            tbContent.TextChanged += tbContent_TextChanged;
         }
 
         // Methods and functions
         #region Events functions
 
-        void tbContent_KeyDown(object sender, KeyEventArgs e)
+        void tbContent_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // KeyDown is raised before the pressed key is applied to the box, so this comparison
-            // sees the text as it stood before the current keystroke.
+            // Raised after every edit (typing, deleting, pasting), with the new text in the box.
             if (_oldContent != tbContent.Text)
             {
                 OnTextPickerValueChanged();

@@ -47,7 +47,7 @@ namespace DentalGUIHelper
             }
 
             dResult = ((double)value) + 1;
-            return dResult.ToString("F" + _Decimals, CultureInfo.CurrentUICulture);
+            return dResult.ToString("F" + (parameter is int ? (int)parameter : _Decimals), CultureInfo.CurrentUICulture);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace DentalGUIHelper
                 }
             }
 
-            return dResult.ToString("F" + _Decimals, CultureInfo.CurrentUICulture);
+            return dResult.ToString("F" + (parameter is int ? (int)parameter : _Decimals), CultureInfo.CurrentUICulture);
         }
 
         /// <summary>

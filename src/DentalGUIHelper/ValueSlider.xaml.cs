@@ -1354,7 +1354,7 @@ namespace DentalGUIHelper
         /// </summary>
         public void ValueSlider_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (!IsFocused && !slider1.IsFocused)
+            if (!AllowMouseWheelWithoutFocus && !IsFocused && !slider1.IsFocused)
                 return;
             DoMouseWheelEvent(e.Delta, true);
         }
@@ -1885,7 +1885,8 @@ namespace DentalGUIHelper
             }
             set
             {
-                if (_txtDescription2 == null)
+                bool created = _txtDescription2 == null;
+                if (created)
                     _txtDescription2 = new TextBlock();
 
                 _txtDescription2.Style = txtDescription.Style;
@@ -1897,8 +1898,9 @@ namespace DentalGUIHelper
                 _txtDescription2.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
                 DockPanel.SetDock(_txtDescription2, Dock.Right);
                 // Docked right as the first child of the panel, so it sits at the outer right edge
-                // beside the spin box.
-                dpnlSpinBox.Children.Insert(0, _txtDescription2);
+                // beside the spin box; added once, when the block is created.
+                if (created)
+                    dpnlSpinBox.Children.Insert(0, _txtDescription2);
             }
         }
 
@@ -2672,9 +2674,9 @@ namespace DentalGUIHelper
         public static void ShowMinMaxErrorMessageBoxDefaultImplementation(object sender, string Description, string Unit,
             string oldValueForDisplay, string newValueForDisplay, int minOrMaxError, bool doNotCallBeginInvoke)
         {
-            // Returns at once when both texts are non-blank and are the same string instance.
+            // Returns at once when both texts are non-blank and read the same.
             if (!string.IsNullOrWhiteSpace(oldValueForDisplay) && !string.IsNullOrWhiteSpace(newValueForDisplay)
-                && object.ReferenceEquals(oldValueForDisplay, newValueForDisplay))
+                && string.Equals(oldValueForDisplay, newValueForDisplay))
                 return;
             // Without a running application dispatcher the box is shown directly on the calling
             // thread.
@@ -2840,8 +2842,8 @@ namespace DentalGUIHelper
         /// <param name="CustomStepSize"></param>
         public void ConfigureSlider(double minValue, double maxValue, double? currentValue, bool raiseEventChanged, double? CustomStepSize = null)
         {
-            // Captures the old value, using 0 when the box is empty, for the final change report.
-            double? oldValueFromSlider = Value == null ? 0 : ValueInternalNotRounded;
+            // Captures the old value, null when the box is empty, for the final change report.
+            double? oldValueFromSlider = Value == null ? (double?)null : ValueInternalNotRounded;
             // A maximum below the minimum is raised to the minimum, giving a single-point range.
             if (maxValue < minValue)
                 maxValue = minValue;
@@ -2852,53 +2854,58 @@ namespace DentalGUIHelper
 
             // Precision from earlier typed input is dropped before the new value is set.
             DecimalsRequiredToRepresentUserInputData = null;
-            try
+            // The lock keeps the bound setters, which report clamped moves directly, from raising
+            // ValueChanged while the slider is rearranged; only the final report below may raise it.
+            using (ValueChangedEventTemporaryLock)
             {
-                // The slider's handler is detached while the slider is rearranged, so intermediate
-                // moves are not reported through it.
-                slider1.ValueChanged -= slider1_ValueChanged;
-                // A positive custom step becomes the fixed SmallChange and is pushed to the slider
-                // at once.
-                if (CustomStepSize != null && CustomStepSize.Value > 0)
+                try
                 {
-                    _smallChange = CustomStepSize.Value;
-                    UpdateTicks();
-                }
+                    // The slider's handler is detached while the slider is rearranged, so intermediate
+                    // moves are not reported through it.
+                    slider1.ValueChanged -= slider1_ValueChanged;
+                    // A positive custom step becomes the fixed SmallChange and is pushed to the slider
+                    // at once.
+                    if (CustomStepSize != null && CustomStepSize.Value > 0)
+                    {
+                        _smallChange = CustomStepSize.Value;
+                        UpdateTicks();
+                    }
 
-                // The slider value is moved into the new range before the bounds change, so the
-                // bound setters do not clamp it somewhere else.
-                if (slider1.Value < minValue)
-                    slider1.Value = currentValue != null ? currentValueLimited : minValue;
-                else if (slider1.Value > maxValue)
-                    slider1.Value = currentValue != null ? currentValueLimited : maxValue;
+                    // The slider value is moved into the new range before the bounds change, so the
+                    // bound setters do not clamp it somewhere else.
+                    if (slider1.Value < minValue)
+                        slider1.Value = currentValue != null ? currentValueLimited : minValue;
+                    else if (slider1.Value > maxValue)
+                        slider1.Value = currentValue != null ? currentValueLimited : maxValue;
 
-                // Bounds are set through their setters, so absolute limits and the other bound are
-                // kept in order.
-                MinSlider = minValue;
-                MaxSlider = maxValue;
-                _defaultMin = minValue;
-                _defaultMax = maxValue;
-                // Records the precision of the value formatted with Decimals +
-                // DecimalsAllowedIncreaseFromUserData decimals, so with the defaults at most one
-                // extra decimal is kept.
-                if (currentValue != null)
-                {
-                    UpdateDecimalsRequiredToRepresentUserInputData(
-                        ConvertValueToTextBox(
-                            currentValueLimited, Decimals + DecimalsAllowedIncreaseFromUserData));
-                    this.slider1.Value = currentValueLimited;
-                    currentValue = currentValueLimited;
-                    IsEmptyTextbox = false;
+                    // Bounds are set through their setters, so absolute limits and the other bound are
+                    // kept in order.
+                    MinSlider = minValue;
+                    MaxSlider = maxValue;
+                    _defaultMin = minValue;
+                    _defaultMax = maxValue;
+                    // Records the precision of the value formatted with Decimals +
+                    // DecimalsAllowedIncreaseFromUserData decimals, so with the defaults at most one
+                    // extra decimal is kept.
+                    if (currentValue != null)
+                    {
+                        UpdateDecimalsRequiredToRepresentUserInputData(
+                            ConvertValueToTextBox(
+                                currentValueLimited, Decimals + DecimalsAllowedIncreaseFromUserData));
+                        this.slider1.Value = currentValueLimited;
+                        currentValue = currentValueLimited;
+                        IsEmptyTextbox = false;
+                    }
+                    else
+                    {
+                        // A null current value empties the box.
+                        IsEmptyTextbox = true;
+                    }
                 }
-                else
+                finally
                 {
-                    // A null current value empties the box.
-                    IsEmptyTextbox = true;
+                    slider1.ValueChanged += slider1_ValueChanged;
                 }
-            }
-            finally
-            {
-                slider1.ValueChanged += slider1_ValueChanged;
             }
             // The final report goes through UpdateSliderValue, raising ValueChanged only when
             // raiseEventChanged is set.

@@ -57,7 +57,7 @@ namespace DentalGUIHelper
             Loaded += OnLoaded;
 
             // Disable mouse wheel usage on hole canvas
-            MouseWheel -= ValueSlider_MouseWheel;
+            PreviewMouseWheel -= ValueSlider_MouseWheel;
 
             // Disable jump behavior - can be overriden if needed
             Slider.IsMoveToPointEnabled = false;
@@ -360,7 +360,7 @@ namespace DentalGUIHelper
         public bool TextBoxAllignedToCenter
         {
             get => DockPanel.GetDock(spnlSpinBox) == Dock.Left;
-            set => DockPanel.SetDock(spnlSpinBox, Dock.Left);
+            set => DockPanel.SetDock(spnlSpinBox, value ? Dock.Left : Dock.Right);
         }
 
         public void ChangeMenuItemVisibility(MenuItems menuItem, bool visible)

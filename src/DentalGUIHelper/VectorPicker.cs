@@ -61,6 +61,10 @@ namespace DentalGUIHelper
         public VectorPicker()
         {
             InitializeComponent();
+            vsX.ValueChanged += ValueSliderChanged;
+            vsY.ValueChanged += ValueSliderChanged;
+            vsZ.ValueChanged += ValueSliderChanged;
+            vsW.ValueChanged += ValueSliderChanged;
             cbRange01.IsChecked = false;
         }
         public VectorPicker(bool hasW) : this()
