@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reflection;
 
 namespace DentalConfig
@@ -9,15 +10,48 @@ namespace DentalConfig
     public static class BuildInfo
     {
         public static readonly int BuildNumberDay = ReadBuildNumberDay();
-        public static readonly string BuildSystemString = ReadMetadata("BuildSystemString");
+        public static readonly string BuildSystemString = ReadMetadata("BuildSystemString", "BuildSystem");
 
-        private static string ReadMetadata(string key)
+        private static string ReadMetadata(string key, string staticInfoKey)
         {
-            foreach (AssemblyMetadataAttribute a in typeof(BuildInfo).Assembly.GetCustomAttributes(typeof(AssemblyMetadataAttribute), false))
+            try
             {
-                if (a.Key == key)
+                foreach (AssemblyMetadataAttribute a in typeof(BuildInfo).Assembly.GetCustomAttributes(typeof(AssemblyMetadataAttribute), false))
                 {
-                    return a.Value;
+                    if (a.Key == key)
+                    {
+                        return a.Value;
+                    }
+                }
+                return null;
+            }
+            catch (FileNotFoundException)
+            {
+                // Without WPF (e.g. under Mono) the assembly's attributes cannot be read, because its ThemeInfo
+                // attribute needs PresentationFramework; the project file writes the same values into the
+                // embedded build information.
+                return ReadStaticInfo(staticInfoKey);
+            }
+        }
+
+        private static string ReadStaticInfo(string key)
+        {
+            using (Stream s = typeof(BuildInfo).Assembly.GetManifestResourceStream("DentalConfig.ErrorReportingStaticInfo.txt"))
+            {
+                if (s == null)
+                {
+                    return null;
+                }
+                using (StreamReader reader = new StreamReader(s))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        if (line.StartsWith(key + "="))
+                        {
+                            return line.Substring(key.Length + 1).Trim();
+                        }
+                    }
                 }
             }
             return null;
@@ -26,7 +60,7 @@ namespace DentalConfig
         private static int ReadBuildNumberDay()
         {
             int day;
-            return int.TryParse(ReadMetadata("BuildNumberDay"), out day) ? day : 0;
+            return int.TryParse(ReadMetadata("BuildNumberDay", "BuildNumberDay"), out day) ? day : 0;
         }
     }
 }

@@ -115,7 +115,8 @@ namespace DentalGUIHelper
         private void CloseToolWindow(System.Windows.UIElement sender)
         {
             var dr = sender as DentalConfig.IDentalToolWindowDialogResult;
-            if (dr != null)
+            // DialogResult exists only for a window shown modally
+            if (dr != null && this.IsModal)
             {
                 this.DialogResult = dr.DialogResult;
             }

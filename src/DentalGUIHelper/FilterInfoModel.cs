@@ -378,7 +378,7 @@ namespace DentalGUIHelper
                 {
                     foreach (var customFunction in fg.CustomFunctions)
                     {
-                        var customFunctionHandler = _customFilterService.GetFilterCustomFunctionHandlerHelper(customFunction.Id);
+                        var customFunctionHandler = _customFilterService?.GetFilterCustomFunctionHandlerHelper(customFunction.Id);
                         if (customFunctionHandler != null && customFunctionHandler.RequiresExternalInputFile)
                         {
                             var externalFiles = customFunctionHandler.FilterInputFiles(match.OptionalFiles.Union(match.RequiredFiles)).ToList();
@@ -446,7 +446,7 @@ namespace DentalGUIHelper
                 foreach (FilterCustomFunction cf in fg.CustomFunctions)
                 {
                     DentalConfig.FileFilters.IFilterCustomFunctionHandler fp = null;
-                    IFilterCustomFunctionHandlerHelper helper = _customFilterService.GetFilterCustomFunctionHandlerHelper(cf.Id);
+                    IFilterCustomFunctionHandlerHelper helper = _customFilterService?.GetFilterCustomFunctionHandlerHelper(cf.Id);
 
                     Func<IEnumerable<string>> f = null;
                     bool FileRequiredMissing = false;
@@ -455,13 +455,13 @@ namespace DentalGUIHelper
                     if (helper != null)
                     {
                         inputFiles = helper.FilterInputFiles(matchInfo.OptionalFiles.Union(matchInfo.RequiredFiles).Distinct());
-                        fp = _customFilterService.GetFilterCustomFunctionHandler(cf.Id, WorkingDir, ProjectId, inputFiles.FirstOrDefault());
+                        fp = _customFilterService?.GetFilterCustomFunctionHandler(cf.Id, WorkingDir, ProjectId, inputFiles.FirstOrDefault());
                     }
                     else
                     {
-                        fp = _customFilterService.GetFilterCustomFunctionHandler(cf.Id, WorkingDir, ProjectId);
+                        fp = _customFilterService?.GetFilterCustomFunctionHandler(cf.Id, WorkingDir, ProjectId);
                     }
-                    f = fp.GetFilesRequired;                    
+                    f = fp == null ? null : (Func<IEnumerable<string>>)fp.GetFilesRequired;                    
                     string name = _customFilterService == null ? cf.Id : _customFilterService.GetCustomFunctionIdTranslation(cf.Id);
                     FileFilterModel groupHeader = new FileFilterModel(name);
                     groupHeader.CustomFunctionHandler = fp;

@@ -173,13 +173,13 @@ namespace DentalGUIHelper
         private bool _showMouseCurosrButtonSide = true;
         private void IconAndTextToggleButtonWithLogicalLeftRightSide_Checked(object sender, RoutedEventArgs e)
         {
-            if (this.MouseCurosrWithinButtonLeftSide == true && CheckedLeft != null)
+            if (this.MouseCurosrWithinButtonLeftSide == true)
             {
-                CheckedLeft(sender, e);
+                CheckedLeft?.Invoke(sender, e);
             }
-            else if (CheckedRight != null)
+            else
             {
-                CheckedRight(sender, e);
+                CheckedRight?.Invoke(sender, e);
             }
 
 
@@ -219,13 +219,13 @@ namespace DentalGUIHelper
 
             if (prevMouseCurosrWithinButtonLeftSide != this.MouseCurosrWithinButtonLeftSide)
             {
-                if (MouseCurosrWithinButtonLeftSide == true && MouseEnterLeft != null)
+                if (MouseCurosrWithinButtonLeftSide == true)
                 {
-                    MouseEnterLeft(sender, e);
+                    MouseEnterLeft?.Invoke(sender, e);
                 }
-                else if (MouseEnterRight != null)
+                else
                 {
-                    MouseEnterRight(sender, e);
+                    MouseEnterRight?.Invoke(sender, e);
                 }
             }
         }
@@ -252,18 +252,31 @@ namespace DentalGUIHelper
         void IconAndTextToggleButtonWithLogicalLeftRightSide_Unloaded(object sender, RoutedEventArgs e)
         {
             ResetToInitialState();
+            // the presenters are made once and only taken out of their layer, so a later Loaded can add them again
+            if (_adorners != null)
+            {
+                foreach (var adorn in _adorners)
+                {
+                    AdornerLayer.GetAdornerLayer(adorn.AdornedElement)?.Remove(adorn);
+                }
+            }
         }
+
+        private AdornerContentPresenter[] _adorners;
 
         private void IconAndTextToggleButtonWithLogicalLeftRightSide_Loaded(object sender, RoutedEventArgs e)
         {
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(this);
             if (adornerLayer != null)
             {
-                AdornerContentPresenter adorn = new AdornerContentPresenter(this, rectLeft);
-                adornerLayer.Add(adorn);
-
-                adorn = new AdornerContentPresenter(this, rectRight);
-                adornerLayer.Add(adorn);
+                if (_adorners == null)
+                {
+                    _adorners = new[] { new AdornerContentPresenter(this, rectLeft), new AdornerContentPresenter(this, rectRight) };
+                }
+                foreach (var adorn in _adorners)
+                {
+                    adornerLayer.Add(adorn);
+                }
             }
         }
     }

@@ -300,15 +300,7 @@ namespace DentalGUIHelper
 
                                 wp.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
                                 wp.flags = 0;
-                                wp.showCmd = SW_SHOWNOACTIVATE;
-                                if (wt.maximized)
-                                {
-                                    wp.showCmd = wp.showCmd | SW_SHOWMAXIMIZED;
-                                }
-                                else
-                                {
-                                    wp.showCmd = wp.showCmd | SW_SHOWNORMAL;
-                                }
+                                wp.showCmd = wt.maximized ? SW_SHOWMAXIMIZED : SW_SHOWNOACTIVATE;
                                 var hwnd = new WindowInteropHelper(this).Handle;
                                 wp.ClampToScreen();
                                 wp.SetWindowPlacement(hwnd, true, _PositionRememberingWindowContentRenderedOnce);

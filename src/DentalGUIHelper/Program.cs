@@ -415,13 +415,73 @@ namespace DentalGUIHelper
         }
 
         /// <summary>
-        /// On every IsVisible change of a row, in either direction, this animates the row's Height
-        /// from its current ActualHeight to 0 over one second. The animation holds 0 at its end,
-        /// which triggers NotificationWindowSizeChanged.
+        /// The running fade of each shown row.
         /// </summary>
-        private void NotificationWindowIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private readonly Dictionary<FrameworkElement, Storyboard> _rowFades = new Dictionary<FrameworkElement, Storyboard>();
+
+        /// <summary>
+        /// Starts the fade of a new row; the fade starts again when the same notice is shown once more.
+        /// </summary>
+        private void NotificationRowLoaded(object sender, RoutedEventArgs e)
         {
             var element = sender as FrameworkElement;
+            var notification = element == null ? null : element.DataContext as Notification;
+            if (notification == null)
+            {
+                return;
+            }
+            PropertyChangedEventHandler restart = (s, args) =>
+            {
+                if (args.PropertyName == "FadeIn" && notification.FadeIn)
+                {
+                    StartFade(element);
+                }
+            };
+            notification.PropertyChanged += restart;
+            RoutedEventHandler unloaded = null;
+            unloaded = (s, args) =>
+            {
+                notification.PropertyChanged -= restart;
+                element.Unloaded -= unloaded;
+                _rowFades.Remove(element);
+            };
+            element.Unloaded += unloaded;
+            StartFade(element);
+        }
+
+        /// <summary>
+        /// Runs a copy of FadeStoryboard on the row; once it has faded out, the row shrinks and is removed.
+        /// </summary>
+        private void StartFade(FrameworkElement element)
+        {
+            Storyboard running;
+            if (_rowFades.TryGetValue(element, out running))
+            {
+                running.Stop(element);
+            }
+            Storyboard fade = FadeStoryboard.Clone();
+            foreach (Timeline child in fade.Children)
+            {
+                child.ClearValue(Storyboard.TargetNameProperty);
+                Storyboard.SetTarget(child, element);
+            }
+            fade.Completed += (s, args) =>
+            {
+                if (_rowFades.TryGetValue(element, out running) && running == fade)
+                {
+                    ShrinkRow(element);
+                }
+            };
+            _rowFades[element] = fade;
+            fade.Begin(element, true);
+        }
+
+        /// <summary>
+        /// Animates the row's Height from its current ActualHeight to 0 over one second. The
+        /// animation holds 0 at its end, which triggers NotificationWindowSizeChanged.
+        /// </summary>
+        private void ShrinkRow(FrameworkElement element)
+        {
             if (element != null)
             {
                 var sb = new Storyboard();

@@ -45,6 +45,25 @@ namespace DentalGUIHelper
 
 		public FocusAdorner focusAdorner { get; private set; }
 
+		public SolverenButton()
+		{
+			Loaded += (s, e) =>
+			{
+				// ShowFocusVisual set before loading (e.g. in XAML) takes effect now
+				if (ShowFocusVisual && focusAdorner != null)
+				{
+					AdornerLayer.GetAdornerLayer(this)?.Add(focusAdorner);
+				}
+			};
+			IsEnabledChanged += (s, e) =>
+			{
+				if (ShowFocusVisual && IsLoaded && focusAdorner != null)
+				{
+					IsEnabledChangedHandler(s, e);
+				}
+			};
+		}
+
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();

@@ -175,7 +175,7 @@ namespace DentalGUIHelper
     /// <param name="message">The message of all matching notifications.</param>
     public static void Hide(string message)
     {
-      Hide(message, string.Empty);
+      Hide(message, null);
     }
 
     /// <summary>

@@ -109,36 +109,14 @@ namespace DentalGUIHelper
 				s = RetrieveDesiredSize(source, width, height);
 			}
 
-			double snapshotRatio = s.Width / s.Height;
-			double finalScaleRatio = 1.0f;
 			const int IMAGE_DPI = UIHelper.IMAGE_DPI;
 
-			double currentWidth = s.Width;
-			double currentHeight = s.Height;
 			double desiredWidth = width;
 			double desiredHeight = height;
-			double desiredRatioY = desiredHeight / s.Height;//how much to ratio to adjust so the desired height matched
-			double desiredRatioX = desiredWidth / s.Width;//how much to ratio to adjust so the desired width matched
-
-			var ratioY = desiredHeight / desiredWidth;//how much to ratio to adjust so the Height to Width ratio matched
-			if (ratioY > snapshotRatio)//image will require lift from over and below!
-			{
-				currentWidth *= desiredRatioX;
-				currentHeight *= desiredRatioX;
-				if (desiredRatioX > 1.0)
-				{
-					finalScaleRatio *= (1 - (currentHeight - height) / height);
-				}
-			}
-			else//more image on top and bottom, take ratio from height
-			{
-				currentWidth *= desiredRatioY;
-				currentHeight *= desiredRatioY;
-				if (desiredRatioY > 1.0)
-				{
-					finalScaleRatio *= (1 - (currentWidth - width) / width);
-				}
-			}
+			// the whole element is drawn as large as fits into the image, keeping its aspect ratio
+			double scale = ScaleToFit(s.Width, s.Height, width, height);
+			double currentWidth = s.Width * scale;
+			double currentHeight = s.Height * scale;
 
 			try
 			{
@@ -152,7 +130,6 @@ namespace DentalGUIHelper
 
 				using (drawingContext)
 				{
-					drawingContext.PushTransform(new ScaleTransform(finalScaleRatio, finalScaleRatio));
 					drawingContext.DrawRectangle(sourceBrush, null, new Rect(new Point(0, 0), new Point(currentWidth, currentHeight)));
 				}
 
@@ -166,6 +143,14 @@ namespace DentalGUIHelper
 			{
 				return OpResult.FromError<BitmapEncoder>(exp);
 			}
+		}
+
+		/// <summary>
+		/// The factor that makes a sourceWidth x sourceHeight area as large as fits into width x height without changing its aspect ratio.
+		/// </summary>
+		public static double ScaleToFit(double sourceWidth, double sourceHeight, double width, double height)
+		{
+			return Math.Min(width / sourceWidth, height / sourceHeight);
 		}
 
 		private static Size RetrieveDesiredSize(FrameworkElement control)
@@ -394,7 +379,9 @@ namespace DentalGUIHelper
 			MulticastDelegate dgEvent = (MulticastDelegate)fieldInfo.GetValue(obj);
 			if (dgEvent == null)
 			{
-				throw new System.InvalidProgramException("Event with name: " + EventName + " not found in object of type:" + obj.GetType());
+				// no handler yet: the new one is the only one
+				fieldInfo.SetValue(obj, eventhandler);
+				return;
 			}
 
 			Delegate[] oInvocationList = dgEvent.GetInvocationList();

@@ -220,12 +220,14 @@ namespace DentalGUIHelper
         {
             var firstRowIdx = (int)Math.Floor(_offset.Y / ChildHeight);
             var firstColIdx = (int)Math.Floor(_offset.X / ChildWidth);
+            // counted from the first visible row or column, so one cut at the top or left still
+            // leaves the one cut at the bottom or right realised
             var lastRowIdx = (int)(Double.IsInfinity(_viewport.Height)
                                        ? _rows
-                                       : (Math.Min(_rows, (int)Math.Ceiling(_viewport.Height/ChildHeight))));
+                                       : (Math.Min(Math.Max(0, _rows - firstRowIdx), (int)Math.Ceiling((_offset.Y - firstRowIdx*ChildHeight + _viewport.Height)/ChildHeight))));
             var lastColIdx = (int)(Double.IsInfinity(_viewport.Width)
                                        ? _columns
-                                       : (Math.Min(_columns, (int)Math.Ceiling(_viewport.Width/ChildWidth))));
+                                       : (Math.Min(Math.Max(0, _columns - firstColIdx), (int)Math.Ceiling((_offset.X - firstColIdx*ChildWidth + _viewport.Width)/ChildWidth))));
             var firstItemIdx = firstRowIdx*_columns + firstColIdx;
             var visibleRange = new int[lastRowIdx, lastColIdx];
             var itemsOwner = ItemsControl.GetItemsOwner(this);
@@ -356,25 +358,25 @@ namespace DentalGUIHelper
 
         public void MouseWheelUp()
         {
-            if (Rows == 0 && Columns != 0)
-            {
-                SetVerticalOffset(VerticalOffset - _scrollLength);
-            }
-            else if (Rows != 0 && Columns == 0)
+            if (Rows != 0 && Columns == 0)
             {
                 SetHorizontalOffset(HorizontalOffset - _scrollLength);
+            }
+            else
+            {
+                SetVerticalOffset(VerticalOffset - _scrollLength);
             }
         }
 
         public void MouseWheelDown()
         {
-            if (Rows == 0 && Columns != 0)
-            {
-                SetVerticalOffset(VerticalOffset + _scrollLength);
-            }
-            else if (Rows != 0 && Columns == 0)
+            if (Rows != 0 && Columns == 0)
             {
                 SetHorizontalOffset(HorizontalOffset + _scrollLength);
+            }
+            else
+            {
+                SetVerticalOffset(VerticalOffset + _scrollLength);
             }
         }
 

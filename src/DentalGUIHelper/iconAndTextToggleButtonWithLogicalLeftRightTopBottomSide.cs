@@ -206,17 +206,17 @@ namespace DentalGUIHelper
         {
             if (MouseCurosrWithinButtonLeftSide == true)
             {
-                if (_mouseCurosrWithinButtonTopSide == true && CheckedTopLeft != null)
-                    CheckedTopLeft(sender, e);
-                else if (CheckedBottomLeft != null)
-                    CheckedBottomLeft(sender, e);
+                if (_mouseCurosrWithinButtonTopSide == true)
+                    CheckedTopLeft?.Invoke(sender, e);
+                else
+                    CheckedBottomLeft?.Invoke(sender, e);
             }
             else
             {
-                if (_mouseCurosrWithinButtonTopSide == true && CheckedTopRight != null)
-                    CheckedTopRight(sender, e);
-                else if (CheckedBottomRight != null)
-                    CheckedBottomRight(sender, e);
+                if (_mouseCurosrWithinButtonTopSide == true)
+                    CheckedTopRight?.Invoke(sender, e);
+                else
+                    CheckedBottomRight?.Invoke(sender, e);
             }
 
             // Reset position for subsequent check/uncheck.
@@ -263,17 +263,17 @@ namespace DentalGUIHelper
             {
                 if ((Boolean)MouseCurosrWithinButtonLeftSide)
                 {
-                    if (_mouseCurosrWithinButtonTopSide == true && MouseEnterTopLeft != null)
-                        MouseEnterTopLeft(sender, e);
-                    else if (MouseEnterBottomLeft != null)
-                        MouseEnterBottomLeft(sender, e);
+                    if (_mouseCurosrWithinButtonTopSide == true)
+                        MouseEnterTopLeft?.Invoke(sender, e);
+                    else
+                        MouseEnterBottomLeft?.Invoke(sender, e);
                 }
                 else
                 {
-                    if (_mouseCurosrWithinButtonTopSide == true && MouseEnterTopRight != null)
-                        MouseEnterTopRight(sender, e);
-                    else if (MouseEnterBottomRight != null)
-                        MouseEnterBottomRight(sender, e);
+                    if (_mouseCurosrWithinButtonTopSide == true)
+                        MouseEnterTopRight?.Invoke(sender, e);
+                    else
+                        MouseEnterBottomRight?.Invoke(sender, e);
                 }
             }
         }
@@ -299,22 +299,37 @@ namespace DentalGUIHelper
         private void IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide_Unloaded(object sender, RoutedEventArgs e)
         {
             ResetToInitialState();
+            // the presenters are made once and only taken out of their layer, so a later Loaded can add them again
+            if (_presenters != null)
+            {
+                foreach (var aPresenter in _presenters)
+                {
+                    AdornerLayer.GetAdornerLayer(aPresenter.AdornedElement)?.Remove(aPresenter);
+                }
+            }
         }
+
+        private AdornerContentPresenter[] _presenters;
 
         private void IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide_Loaded(object sender, RoutedEventArgs e)
         {
             AdornerLayer aLayer = AdornerLayer.GetAdornerLayer(this);
             if (aLayer != null)
             {
-                AdornerContentPresenter aPresenter;
-                aPresenter = new AdornerContentPresenter(this, rectTopLeft);
-                aLayer.Add(aPresenter);
-                aPresenter = new AdornerContentPresenter(this, rectBottomLeft);
-                aLayer.Add(aPresenter);
-                aPresenter = new AdornerContentPresenter(this, rectTopRight);
-                aLayer.Add(aPresenter);
-                aPresenter = new AdornerContentPresenter(this, rectBottomRight);
-                aLayer.Add(aPresenter);
+                if (_presenters == null)
+                {
+                    _presenters = new[]
+                    {
+                        new AdornerContentPresenter(this, rectTopLeft),
+                        new AdornerContentPresenter(this, rectBottomLeft),
+                        new AdornerContentPresenter(this, rectTopRight),
+                        new AdornerContentPresenter(this, rectBottomRight)
+                    };
+                }
+                foreach (var aPresenter in _presenters)
+                {
+                    aLayer.Add(aPresenter);
+                }
             }
         }
     }

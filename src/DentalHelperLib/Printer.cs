@@ -32,7 +32,7 @@ namespace DentalHelperLib
             BitmapImage imagetoPrint = null;
             try
             {
-                imagetoPrint = new BitmapImage(new Uri(imageFileName));
+                imagetoPrint = new BitmapImage(new Uri(System.IO.Path.GetFullPath(imageFileName)));
             }
             catch (Exception ex)
             {

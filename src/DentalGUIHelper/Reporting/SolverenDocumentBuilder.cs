@@ -107,7 +107,7 @@ namespace DentalGUIHelper.Reporting
                         isTwoItemsOnLastPage = false;
                         justCreatedPage = true;
                     }
-                    var el = pageEntry.Render(new Size(currentContentContainer.ActualWidth, remainingContentSpace));
+                    var el = pageEntry.Render(new Size(currentContentContainer.ActualWidth, remainingContentSpace), justCreatedPage);
                     // Bottom docking applies only to the final entry and only if it did not just
                     // open a fresh page. An entry that alone starts a new page stays at the top.
                     bool dockBottom = pageEntry.DockBottomIfLast && i == _pageEntries.Count - 1 && !justCreatedPage;
@@ -133,6 +133,13 @@ namespace DentalGUIHelper.Reporting
                     isTwoItemsOnLastPage = pageEntry.HasMoreContent;
                 }
                 while (pageEntry.HasMoreContent);
+            }
+            // Each page root (the margin panel) is laid out at page size, so preview and PDF export
+            // see the whole page as its DockPanel arranges it.
+            foreach (var p in _doc.Pages)
+            {
+                p.Content.Measure(new Size(_doc.Width, _doc.Height));
+                p.Content.Arrange(new Rect(0, 0, _doc.Width, _doc.Height));
             }
             // Invoke at SystemIdle returns only after the dispatcher has run pending work of
             // higher priority, such as layout and binding updates, so the returned pages are
@@ -396,7 +403,8 @@ namespace DentalGUIHelper.Reporting
         /// Render the item with the assigned available sizes
         /// </summary>
         /// <param name="availSize"></param>
-        public abstract FrameworkElement Render(Size availSize);
+        /// <param name="forceFirstItem">On a fresh page the first item is placed even when it is taller than the page.</param>
+        public abstract FrameworkElement Render(Size availSize, bool forceFirstItem);
 
         /// <summary>
         /// Gets a value indicating whether there is remaining content that has to be rendered on a new page
@@ -418,7 +426,7 @@ namespace DentalGUIHelper.Reporting
         {
             get { return false; }
         }
-        public override FrameworkElement Render(Size availSize)
+        public override FrameworkElement Render(Size availSize, bool forceFirstItem)
         {
             // The same Visual instance is returned on every call, and it is arranged to the full
             // available size given.
@@ -453,7 +461,7 @@ namespace DentalGUIHelper.Reporting
             Items = items;
             Template = template;
         }
-        public override FrameworkElement Render(Size availSize)
+        public override FrameworkElement Render(Size availSize, bool forceFirstItem)
         {
             var renderedElements = new List<FrameworkElement>();
             if (Items != null && Items.Any())
@@ -470,7 +478,9 @@ namespace DentalGUIHelper.Reporting
                     VisualTreeConfigurator.Walk(el);
                     el.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                     el.Arrange(new Rect(el.DesiredSize));
-                    if (el.DesiredSize.Height <= remainingHeight)
+                    // An item taller than a whole page is placed alone on its fresh page, so it cannot
+                    // hold the remaining items back for ever.
+                    if (el.DesiredSize.Height <= remainingHeight || (forceFirstItem && renderedElements.Count == 0))
                     {
                         renderedElements.Add(el);
                         remainingHeight -= el.DesiredSize.Height;
