@@ -177,10 +177,8 @@ namespace DentalConfig
             {
                 foreach (CheckBox checkBox in _booleanOptionSelector)
                 {
-                    // Every check box is inserted at the same index and pushes earlier ones down,
-                    // so they appear in reverse order: for [A, B] with no group box, B sits above
-                    // A.
-                    ItemContainer.Children.Insert(insertIndex, checkBox);
+                    // Inserted one after the other, so the boxes keep the caller's order.
+                    ItemContainer.Children.Insert(insertIndex++, checkBox);
                 }
             }
 
@@ -287,7 +285,7 @@ namespace DentalConfig
             base.OnButtonClicked(button);
             // The selection is read before the required-selection check, so it is stored even when
             // the press is refused.
-            SelectedOption = (T)_optionSelector.SelectedItem;
+            SelectedOption = _optionSelector.SelectedItem is T t ? t : default(T);
             SelectedOptions = _optionSelector.SelectedItems == null ? null : _optionSelector.SelectedItems.Cast<T>().ToList();
             int selectedIndex = _optionSelector.SelectedIndex;
             // When the pressed result id is listed as needing a selection and nothing is selected,

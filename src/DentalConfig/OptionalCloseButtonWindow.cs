@@ -137,7 +137,9 @@ namespace DentalConfig
 
         public void Hide(bool KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored)
         {
-            _KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored = KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored;
+            // the property setter adds the WM_SHOWWINDOW hook when the window must stay hidden
+            this.KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored = KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored;
+            base.Hide();
         }
 
         public new Visibility Visibility

@@ -353,7 +353,7 @@ namespace DentalConfig {
       foreach (var scr in System.Windows.Forms.Screen.AllScreens) {
         if (leftmostscreen.Bounds.X > scr.Bounds.X)
           leftmostscreen = scr;
-        if (scr.Bounds.X < leftCorner && scr.Bounds.X + scr.Bounds.Width > leftCorner) { //Mandatory sa fie in tot ecranul sa nu fie intre doua.
+        if (scr.Bounds.X <= leftCorner && scr.Bounds.X + scr.Bounds.Width > leftCorner) { //Mandatory sa fie in tot ecranul sa nu fie intre doua.
           return scr;
         }
       }
@@ -512,7 +512,7 @@ namespace DentalConfig {
             y,
             bitmapWidth,
             bitmapHeight,
-            IntPtr.Zero,
+            owner,
             IntPtr.Zero,
             hInstance,
             IntPtr.Zero);

@@ -23,6 +23,9 @@ namespace DentalConfig
         public static Window Show(Window parentWindow, bool allowUserToCloseMe, int duration_ms, ImageSource logo, string caption, string description, double width, double height, bool? IsSigned)
         {
             SupplierInfoWindow win = new SupplierInfoWindow(duration_ms, allowUserToCloseMe, logo, caption, description, IsSigned);
+            // NaN means automatic size, as for the tooltip.
+            win.supplierInfoContol.Width = width;
+            win.supplierInfoContol.Height = height;
             // Showing before positioning lets the placement below read win.ActualWidth.
             win.Show();
             if (parentWindow != null)
@@ -34,11 +37,12 @@ namespace DentalConfig
                 // the screen width; otherwise only Top is set.
                 if (screenWidth >= parentWindow.ActualWidth + win.ActualWidth)
                 {
-                    // Example: screen width 1920, parent left 100 and width 1200, info width 400:
-                    // 1920 - 1300 = 620 ≥ 400, so left becomes 1300.
-                    double testLeftRight = screenWidth - (parentWindow.ActualLeft()  + parentWindow.ActualWidth);
-                    double testLeftLeft = parentWindow.ActualLeft();
-                    double left = 0;
+                    // The free space is measured on the parent's monitor. Example: monitor 1920..3840,
+                    // parent left 2020 and width 1200, info width 400: 3840 - 3220 = 620 ≥ 400, so left
+                    // becomes 3220.
+                    double testLeftRight = currentScreen.RightBoundary - (parentWindow.ActualLeft()  + parentWindow.ActualWidth);
+                    double testLeftLeft = parentWindow.ActualLeft() - currentScreen.LeftBoundary;
+                    double left = currentScreen.LeftBoundary;
                     if (testLeftRight >= win.ActualWidth)
                     {
                         left = parentWindow.ActualLeft() + parentWindow.ActualWidth;
@@ -47,7 +51,7 @@ namespace DentalConfig
                     {
                         left = parentWindow.ActualLeft() - win.ActualWidth;
                     }
-                    // If neither side has room, left stays 0.
+                    // If neither side has room, the info window starts at the monitor's left edge.
                     win.Left = left;
                 }
                 win.Top = parentWindow.ActualTop();

@@ -44,6 +44,10 @@ namespace DentalConfig
             System.Windows.Forms.ToolStripItem tsiOpen = new System.Windows.Forms.ToolStripMenuItem(ConfigBase.Translation["Exit"], null, this.CloseApp);
             _cm.Items.Add(tsiOpen);
             _trayIcon.ContextMenuStrip = _cm;
+            if (_app != null)
+            {
+                _app.Activated += _app_Activated;
+            }
         }
         void _app_Activated(object sender, EventArgs e)
         {
@@ -65,13 +69,17 @@ namespace DentalConfig
             _CloseAppDone = true;
             if (Application.Current != null)
             {
-                if(Application.Current.MainWindow != null)
+                var main = Application.Current.MainWindow;
+                if(main != null)
                 {
-                    Application.Current.MainWindow.Close();
-                    // A main window still visible after Close means the close was cancelled, so
-                    // the exit is abandoned and the flag cleared so hiding and restoring work
-                    // again.
-                    if(Application.Current.MainWindow.Visibility == Visibility.Visible)
+                    bool closed = false;
+                    EventHandler onClosed = (s, a) => closed = true;
+                    main.Closed += onClosed;
+                    main.Close();
+                    main.Closed -= onClosed;
+                    // A main window that did not close means a Closing handler cancelled, so the
+                    // exit is abandoned and the flag cleared so hiding and restoring work again.
+                    if(!closed)
                     {
                         _CloseAppDone = false;
                         return;
@@ -153,6 +161,8 @@ namespace DentalConfig
                 _disposed = true;
                 if (disposing)
                 {
+                    if (_app != null)
+                        _app.Activated -= _app_Activated;
                     if (_trayIcon != null)
                         _trayIcon.Dispose();
                     _trayIcon = null;

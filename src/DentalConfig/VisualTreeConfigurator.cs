@@ -313,8 +313,10 @@ namespace DentalConfig {
                      var o = child as TabControl;
                      if (o.Items != null && o.Items.Count > 0)
                      {
-                        foreach (DependencyObject item in o.Items)
+                        foreach (object tabEntry in o.Items)
                         {
+                           // items may be data objects (ItemsSource); only visual items are walked
+                           var item = tabEntry as DependencyObject;
                            Walk(item, done);
                            var tabItem = item as TabItem;
                            if (tabItem != null)
