@@ -24,7 +24,6 @@ namespace Example
 
         public IEnumerable<LibraryEntry> Entries => _entries;
         public List<LibraryEntry> Duplicates { get; } = new List<LibraryEntry>();
-        public List<GenericLibraryEntry<LibraryEntry>> Roots { get; } = new List<GenericLibraryEntry<LibraryEntry>>();
         public KeywordAndDisplayInformation LastLoaded { get; private set; }
 
         public bool LoadFromFile(string path)
@@ -44,7 +43,6 @@ namespace Example
             foreach (var d in duplicates)
                 Trace.WriteLine("Duplicate library entry " + d.DisplayInformationDescriptorForSelected + " in " + path);
             Duplicates.AddRange(duplicates);
-            Roots.Add(root);
             LastLoaded = new KeywordAndDisplayInformation(keyword0, root.DisplayInformation);
             return true;
         }
@@ -79,7 +77,6 @@ namespace Example
             _camDescriptors.Clear();
             _topKeywords.Clear();
             Duplicates.Clear();
-            Roots.Clear();
             RaiseEntriesChanged();
         }
 
