@@ -1,7 +1,8 @@
 /*
- * A labelled text box that raises TextPickerValueChanged from its KeyDown handler whenever the
- * box's text differs from the last value assigned through Value. Assigning Value sets both the box
- * and that baseline, so code that fills the field does not itself count as an edit.
+ * A labelled text box that raises TextPickerValueChanged from its TextChanged handler whenever the
+ * box's text differs from the last value assigned through Value or reported by the event. Assigning
+ * Value sets both the box and that baseline, so code that fills the field does not itself count as
+ * an edit.
  */
 using System;
 using System.Windows;
@@ -83,10 +84,12 @@ namespace DentalGUIHelper
 
         void tbContent_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Raised after every edit (typing, deleting, pasting), with the new text in the box.
+            // Raised after every edit (typing, deleting, pasting), with the new text in the box,
+            // which then becomes the baseline for the next edit.
             if (_oldContent != tbContent.Text)
             {
                 OnTextPickerValueChanged();
+                _oldContent = tbContent.Text;
             }
         }
 

@@ -76,8 +76,8 @@ namespace DentalGUIHelper
             if (_savedValues == null)
                 LoadSavedValues();
 
-            // The control-level wheel handler steps the value only while the control or its slider
-            // has focus.
+            // The control-level wheel handler steps the value while the control or its slider has
+            // focus, or always when AllowMouseWheelWithoutFocus is set.
             PreviewMouseWheel += ValueSlider_MouseWheel;
 
             Focusable = true;
@@ -1349,8 +1349,9 @@ namespace DentalGUIHelper
         }
 
         /// <summary>
-        /// Runs from the control's own PreviewMouseWheel; it steps only while the control or the
-        /// slider has focus and leaves the event unhandled for the inner panel's handler.
+        /// Runs from the control's own PreviewMouseWheel; it steps while the control or the slider
+        /// has focus, or always when AllowMouseWheelWithoutFocus is set, and leaves the event
+        /// unhandled for the inner panel's handler.
         /// </summary>
         public void ValueSlider_MouseWheel(object sender, MouseWheelEventArgs e)
         {
@@ -2884,14 +2885,15 @@ namespace DentalGUIHelper
                     MaxSlider = maxValue;
                     _defaultMin = minValue;
                     _defaultMax = maxValue;
-                    // Records the precision of the value formatted with Decimals +
-                    // DecimalsAllowedIncreaseFromUserData decimals, so with the defaults at most one
-                    // extra decimal is kept.
+                    // Without a text box converter, records the precision of the value formatted
+                    // with Decimals + DecimalsAllowedIncreaseFromUserData decimals, so with the
+                    // defaults at most one extra decimal is kept.
                     if (currentValue != null)
                     {
-                        UpdateDecimalsRequiredToRepresentUserInputData(
-                            ConvertValueToTextBox(
-                                currentValueLimited, Decimals + DecimalsAllowedIncreaseFromUserData));
+                        if (ValueConverterForTextBox == null)
+                            UpdateDecimalsRequiredToRepresentUserInputData(
+                                ConvertValueToTextBox(
+                                    currentValueLimited, Decimals + DecimalsAllowedIncreaseFromUserData));
                         this.slider1.Value = currentValueLimited;
                         currentValue = currentValueLimited;
                         IsEmptyTextbox = false;
@@ -3391,17 +3393,19 @@ namespace DentalGUIHelper
         /// <param name="e"></param>
         private void StackPanel_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            // On the first wheel turn the slider gets focus and the same event is raised on it,
-            // then marked handled so it is not processed a second time; exceptions while focusing
-            // are swallowed.
+            // On the first wheel turn the slider gets focus; unless the control-level handler has
+            // already stepped, the same event is raised on it. It is then marked handled so it is
+            // not processed a second time; exceptions while focusing are swallowed.
             try
             {
                 if (slider1 != null)
                 {
                     if (!slider1.IsFocused)
                     {
+                        bool alreadyStepped = AllowMouseWheelWithoutFocus || IsFocused;
                         slider1.Focus();
-                        slider1.RaiseEvent(e);
+                        if (!alreadyStepped)
+                            slider1.RaiseEvent(e);
                         e.Handled = true;
                     }
                 }
