@@ -39,10 +39,7 @@ namespace DentalGUIHelper
                 FileFilterInfo info = new FileFilterInfo { Description = parts[i] };
                 foreach (string w in parts[i + 1].Split(';'))
                 {
-                    if (w.Trim().Length > 0)
-                    {
-                        info.Wildcard.Add(w.Trim());
-                    }
+                    info.Wildcard.Add(w.Trim());
                 }
                 result.Add(info);
             }

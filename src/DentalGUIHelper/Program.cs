@@ -4,8 +4,8 @@
  * on the UI thread. Callers on any thread add or remove notices, and each such call re-posts
  * itself to the UI dispatcher so the two ObservableCollections are only changed there. At most
  * four notices are bound to the item list at once; further ones wait in a first-in, first-out
- * buffer and move up one per removal. A row shrinks to zero height when its visibility changes,
- * and reaching zero height removes its notice, which frees a slot.
+ * buffer and move up one per removal. A row shrinks to zero height when its fade ends, and
+ * reaching zero height removes its notice, which frees a slot.
  */
 using DentalConfig;
 using ExtensionMethods;

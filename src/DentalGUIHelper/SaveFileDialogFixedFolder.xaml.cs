@@ -1,7 +1,8 @@
 /*
  * Shows a save dialog tied to one working folder. ShowDialog wraps the control in a new hosting
- * window and turns the Filter string into the Save-as-type choices. It then selects the first
- * choice, which fires the selection handler that lists the matching files from the folder.
+ * window and turns the Filter string into the Save-as-type choices. It then selects the choice
+ * that FilterIndex names (the first when it names none), which fires the selection handler that
+ * lists the matching files from the folder.
  * Clicking a listed file copies its name into the text box. Save adds the type's extension when
  * asked, can confirm overwriting an existing file, stores FileName and closes the window with a
  * true result; Cancel closes without one, so ShowDialog returns false. The field w links
@@ -77,8 +78,9 @@ namespace DentalGUIHelper
                 _filterInfos.Add(item);
             }
 
-            // This must come after the filters are added, because selecting index 0 raises
-            // SelectionChanged, which fills ExistingFiles for the first type.
+            // This must come after the filters are added, because selecting the choice that
+            // FilterIndex names (1-based; the first when out of range) raises SelectionChanged,
+            // which fills ExistingFiles for that type.
             cbSaveAsType.SelectedIndex = FilterIndex >= 1 && FilterIndex <= _filterInfos.Count ? FilterIndex - 1 : 0;
 
 

@@ -49,8 +49,9 @@ namespace DentalGUIHelper
 		{
 			Loaded += (s, e) =>
 			{
-				// ShowFocusVisual set before loading (e.g. in XAML) takes effect now
-				if (ShowFocusVisual && focusAdorner != null)
+				// ShowFocusVisual set before loading (e.g. in XAML) takes effect now on an enabled
+				// button; a disabled one gets the adorner when it is enabled
+				if (ShowFocusVisual && IsEnabled && focusAdorner != null)
 				{
 					AdornerLayer.GetAdornerLayer(this)?.Add(focusAdorner);
 				}

@@ -208,6 +208,18 @@ namespace DentalConfig.Tests
         }
 
         [Fact]
+        public void SignatureCheckRefusesWhatItCannotRead()
+        {
+            using (var dir = new TempDir())
+            {
+                string file = dir.File("splash.png", "image");
+                Assert.Null(DigitalSignature.CheckDigitalSignatureOfFile(file, "<RSAKeyValue/>"));
+                dir.File("splash.png.sig");
+                Assert.False(DigitalSignature.CheckDigitalSignatureOfFile(file, "not a key"));
+            }
+        }
+
+        [Fact]
         public void StaticBuildInfoIsEmbedded()
         {
             using (var s = typeof(FileUtil).Assembly.GetManifestResourceStream("DentalConfig.ErrorReportingStaticInfo.txt"))

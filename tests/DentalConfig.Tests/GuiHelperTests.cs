@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using DentalGUIHelper;
 using Xunit;
@@ -73,6 +74,15 @@ namespace DentalConfig.Tests
             Assert.True(mandatory.IsChecked);
             Assert.False(mandatory.IsEnabled);
             Assert.True(optionalGroup.IsChecked);
+        }
+
+        [Fact]
+        public void FilterParserKeepsOnePatternPerPart()
+        {
+            var filters = FileDialogFilterParser.Parse("Scans|| Meshes | *.stl; *.ply |Dangling").ToList();
+            Assert.Equal(new[] { "Scans", " Meshes " }, filters.Select(f => f.Description));
+            Assert.Equal(new[] { "" }, filters[0].Wildcard);
+            Assert.Equal(new[] { "*.stl", "*.ply" }, filters[1].Wildcard);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using System.Xml;
 
 namespace DentalConfig.Utils
 {
@@ -28,7 +27,7 @@ namespace DentalConfig.Utils
                     return rsa.VerifyData(data, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 }
             }
-            catch (Exception e) when (e is CryptographicException || e is FormatException || e is IOException || e is XmlException || e is ArgumentException)
+            catch (Exception)
             {
                 return false;
             }

@@ -72,7 +72,8 @@ namespace DentalGUIHelper.Reporting
                 {
                     foreach (FrameworkElement page in _pages)
                     {
-                        double width = page.ActualWidth, height = page.ActualHeight;
+                        double width = page.ActualWidth + page.Margin.Left + page.Margin.Right;
+                        double height = page.ActualHeight + page.Margin.Top + page.Margin.Bottom;
                         MemoryStream png = new MemoryStream(RenderPage(page, width, height));
                         streams.Add(png);
                         PdfPage pdfPage = document.AddPage();
