@@ -26,7 +26,7 @@ namespace DentalConfig
         public PostSubmitter(string url, NameValueCollection values)
         {
             Url = url;
-            _values = values ?? new NameValueCollection();
+            _values = values;
             UrlCheckCertificate = true;
             Type = PostTypeEnum.Post;
         }

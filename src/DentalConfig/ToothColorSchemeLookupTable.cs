@@ -77,7 +77,7 @@ namespace DentalConfig
         }
 
         /// <summary>
-        /// visitedColorNames holds the colours the indirect search already went through, so mutual entries end the search.
+        /// visitedColorNames holds the colours on the indirect search's current path, so mutual entries end the search.
         /// </summary>
         private double GetMatching(string ColorNameFrom, string ColorNameTo, bool tryBackwards, HashSet<string> visitedColorNames)
         {
@@ -102,7 +102,6 @@ namespace DentalConfig
             {
                 visitedColorNames = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
             }
-            visitedColorNames.Add(ColorNameFrom);
 
             var scheme =
                     Entries.FirstOrDefault(v => string.Equals(v.ColorName, ColorNameFrom, StringComparison.InvariantCultureIgnoreCase));
@@ -120,6 +119,7 @@ namespace DentalConfig
                 ToothColorSchemeLookupTableEntry backRef = Entries.FirstOrDefault(v => string.Equals(v.ColorName, ColorNameTo, StringComparison.InvariantCultureIgnoreCase));
                 
                 // No best match found, do an intelligent indirect search though
+                visitedColorNames.Add(ColorNameFrom);
                 foreach (var entry in scheme.MatchList)
                 {
                     var entryOfEntry = Entries.FirstOrDefault(v => string.Equals(v.ColorName, entry.ColorName, StringComparison.InvariantCultureIgnoreCase));
@@ -151,6 +151,7 @@ namespace DentalConfig
                         }
                     }
                 }
+                visitedColorNames.Remove(ColorNameFrom);
 
                 if (bestResult > double.MinValue) return bestResult;
 

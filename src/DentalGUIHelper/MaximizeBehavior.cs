@@ -29,10 +29,6 @@ namespace DentalGUIHelper
 
         public static void Attach(Window window)
         {
-            if (window == null)
-            {
-                return;
-            }
             lock (_attached)
             {
                 object unused;

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using DentalGUIHelper;
 
 namespace ExtensionMethods
 {
@@ -12,14 +13,8 @@ namespace ExtensionMethods
     /// </summary>
     public static class WindowExtensions
     {
-        [StructLayout(LayoutKind.Sequential)]
-        private struct NativeRect
-        {
-            public int Left, Top, Right, Bottom;
-        }
-
         [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out NativeRect lpRect);
+        private static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
 
         private const int MinimizedPosition = -32000;
 
@@ -36,7 +31,7 @@ namespace ExtensionMethods
         private static Point ActualTopLeft(Window window)
         {
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
-            NativeRect r;
+            RECT r;
             if (hwnd == IntPtr.Zero || !GetWindowRect(hwnd, out r))
             {
                 return new Point(window.Left, window.Top);

@@ -113,6 +113,12 @@ namespace DentalConfig.Tests
             noPath.Entries.Add(Entry("A", "B", 80));
             noPath.Entries.Add(Entry("B", "A", 80));
             Assert.True(double.IsNaN(noPath.GetMatching("A", "C")));
+
+            var twoPaths = new ToothColorSchemeLookupTable();
+            twoPaths.Entries.Add(Entry("X", "Y", 50, "Z", 90));
+            twoPaths.Entries.Add(Entry("Y", "Z", 90));
+            twoPaths.Entries.Add(Entry("Z", "W", 90));
+            Assert.Equal(90, twoPaths.GetMatching("X", "W"));
         }
 
         [Fact]

@@ -88,15 +88,15 @@ namespace DentalConfig.Tests
         public void ScanRecordRoundTripsMatchesAndRenamesOnce()
         {
             var job = new ExtendedScanDefinition { ScanDataType = ScanDataType.Preparation, Strategy = ScanType.PreparationScan, Teeth = Teeth(21, 11) };
-            var record = new ScanData(job, Origin.Unknown) { IsDegraded = true };
+            var record = new ScanData(job, Origin.Preregistered) { IsDegraded = true };
             var serializer = new XmlSerializer(typeof(ScanData));
             var sw = new StringWriter();
             serializer.Serialize(sw, record);
             var back = (ScanData)serializer.Deserialize(new StringReader(sw.ToString()));
             Assert.Equal("11,21", back.XmlTeethString);
-            Assert.Equal(Origin.Unknown, back.Origin);
+            Assert.Equal(Origin.Preregistered, back.Origin);
             Assert.True(back.IsDegraded);
-            Assert.True(back.IsEqual(new ExtendedScanDefinition { ScanDataType = ScanDataType.Preparation, Strategy = ScanType.PreparationScan, Teeth = Teeth(11, 21) }, Origin.Unknown));
+            Assert.True(back.IsEqual(new ExtendedScanDefinition { ScanDataType = ScanDataType.Preparation, Strategy = ScanType.PreparationScan, Teeth = Teeth(11, 21) }, Origin.Preregistered));
 
             using (var dir = new TempDir())
             {

@@ -37,10 +37,6 @@ namespace DentalConfig.TypeExtensions
 
         public MethodInfo GetMethod(Type type, string name, BindingFlags flags, Binder binder, Type[] types, ParameterModifier[] modifiers)
         {
-            if (binder != null || modifiers != null)
-            {
-                return type.GetMethod(name, flags, binder, types, modifiers);
-            }
             string signature = string.Join(",", types.Select(t => t.AssemblyQualifiedName));
             return _methods.GetOrAdd(Tuple.Create(type, flags, name, signature), k => k.Item1.GetMethod(k.Item3, k.Item2, null, types, null));
         }
