@@ -8,27 +8,10 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
     /// </summary>
     public static class OSUtil
     {
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct OsVersionInfoEx
-        {
-            public uint OSVersionInfoSize;
-            public uint MajorVersion;
-            public uint MinorVersion;
-            public uint BuildNumber;
-            public uint PlatformId;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-            public string CSDVersion;
-            public ushort ServicePackMajor;
-            public ushort ServicePackMinor;
-            public ushort SuiteMask;
-            public byte ProductType;
-            public byte Reserved;
-        }
-
         private const byte VER_NT_WORKSTATION = 1;
 
         [DllImport("ntdll.dll")]
-        private static extern int RtlGetVersion(ref OsVersionInfoEx info);
+        private static extern int RtlGetVersion(ref ConfigBase.OsVersionInfoEx info);
 
         private static readonly Lazy<OSNames> _osVersion = new Lazy<OSNames>(DetermineOSVersion);
 
@@ -41,38 +24,18 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
         {
             get
             {
-                PlatformID p = Environment.OSVersion.Platform;
-                if (p == PlatformID.Win32Windows)
-                {
-                    return true;
-                }
-                return p == PlatformID.Win32NT && GetOSVersion >= OSNames.WinNT40 && GetOSVersion <= OSNames.WinS2003;
+                return GetOSVersion >= OSNames.WinNT40 && GetOSVersion <= OSNames.WinS2003;
             }
         }
 
         private static OSNames DetermineOSVersion()
         {
-            OperatingSystem os = Environment.OSVersion;
-            if (os.Platform == PlatformID.Win32Windows)
-            {
-                if (os.Version.Major != 4)
-                {
-                    return OSNames.Undetermined;
-                }
-                switch (os.Version.Minor)
-                {
-                    case 0: return OSNames.Win95;
-                    case 10: return OSNames.Win98;
-                    case 90: return OSNames.WinME;
-                    default: return OSNames.Undetermined;
-                }
-            }
-            if (os.Platform != PlatformID.Win32NT)
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
                 return OSNames.Unknown;
             }
-            OsVersionInfoEx info = new OsVersionInfoEx();
-            info.OSVersionInfoSize = (uint)Marshal.SizeOf(typeof(OsVersionInfoEx));
+            ConfigBase.OsVersionInfoEx info = new ConfigBase.OsVersionInfoEx();
+            info.OSVersionInfoSize = (uint)Marshal.SizeOf(typeof(ConfigBase.OsVersionInfoEx));
             try
             {
                 if (RtlGetVersion(ref info) != 0)
