@@ -11,7 +11,7 @@ namespace DentalGUIHelper
 			new UIPropertyMetadata(false, (o, e) =>
 			{
 				SolverenButton button = o as SolverenButton;
-				if (button.IsLoaded)
+				if (button.IsLoaded && button.IsEnabled)
 				{
 					if ((bool)e.NewValue)
 					{
