@@ -82,7 +82,7 @@ namespace DentalConfig
             {
                 EventTrigger trigger = new EventTrigger(FrameworkElement.UnloadedEvent);
                 BeginStoryboard bsk = new BeginStoryboard();
-                bsk.Storyboard = GetLoadedStoryboard();
+                bsk.Storyboard = GetCloseStoryboard();
                 trigger.Actions.Add(bsk);
                 this.Triggers.Add(trigger);
             }
