@@ -127,7 +127,7 @@ namespace DentalConfig.Behavior
             // The list grows from the window passed in outward, so its last entry is the window
             // returned. E.g. called with A whose owner B has no owner: A is added, and if B
             // contains A, B is added and returned. If B has an owner C instead, recursion goes on
-            // at C, so the list holds A and then C.
+            // at B, so the list holds A, B and then whatever testing B against C adds.
             Ancestry.Add(win);
 
             if (win.Owner == null)
@@ -137,7 +137,7 @@ namespace DentalConfig.Behavior
             {
                 Window ownersOwner = win.Owner.Owner;
                 if (ownersOwner != null)
-                    return GetOriginalOwnerIfWithinBounds(ownersOwner, ref Ancestry);
+                    return GetOriginalOwnerIfWithinBounds(win.Owner, ref Ancestry);
                 else
                 {
                     Ancestry.Add(win.Owner);
