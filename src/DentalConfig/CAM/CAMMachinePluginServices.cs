@@ -154,7 +154,7 @@ namespace DentalConfig.CAM
                 }
                 catch (Exception)
                 {
-                    _CAMMachineInterfaces[assemblyPath] = null;
+                    _CAMMachineInterfaces.Remove(assemblyPath);
                     throw;
                 }
             }
