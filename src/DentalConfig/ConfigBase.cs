@@ -490,6 +490,7 @@ namespace DentalConfig
 						}
 					}
 				}
+				identity.Dispose();
 				if (verbose)
 				{
 					if (allow == false || deny == true)
@@ -609,6 +610,7 @@ namespace DentalConfig
 						}
 					}
 				}
+				identity.Dispose();
 				if (verbose)
 				{
 					if (allow == false || deny == true)
@@ -645,6 +647,10 @@ namespace DentalConfig
 				if (!string.IsNullOrEmpty(xmlRoot))
 				{
 					key = string.Format("{0}#{1}", xmlRoot, key);
+				}
+				if (!string.IsNullOrEmpty(defaultNameSpace))
+				{
+					key = string.Format("{0}|{1}", key, defaultNameSpace);
 				}
 
 				if (_XmlSerializerMap.ContainsKey(key))
