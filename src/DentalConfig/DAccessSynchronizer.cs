@@ -284,8 +284,8 @@ namespace DentalConfig
                     return;
                 if (!wasInitialized)
                 {
-                    wasInitialized = true;
                     privateInitMutex();
+                    wasInitialized = true;
                     if (_IsShutdown)
                         return;
                 }
@@ -393,7 +393,7 @@ namespace DentalConfig
                         }
                     }
 
-                global_mutex = m_lockedMutex = new Mutex(true);
+                m_lockedMutex = new Mutex(true);
                 _mutex_created_by_this_app = true;
                 global_currentLockingThreadRef = new WeakReference(Thread.CurrentThread);
 
