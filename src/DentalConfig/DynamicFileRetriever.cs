@@ -550,26 +550,27 @@ namespace DentalConfig
                 var exwebstatus = exc.Status;
                 Trace.WriteLine("DynamicFileretriever.CheckForLatestVersion - WebException: " + exc + " status =" + exwebstatus);
 
-                var res = exc.Response as HttpWebResponse;
-
-                if (ConfigBase.ApplicationSettings.ShowAddonDownloadErrors)
+                using (var res = exc.Response as HttpWebResponse)
                 {
-                    SolverenMessageBox.Show("Error: DynamicFileretriever.CheckForLatestVersion - WebException: " + exc + " status =" + exwebstatus + " statusCode=" + (res == null ? "-" : res.StatusCode.ToString()) + Environment.NewLine + ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exc), "ShowAddonDownloadErrors", MessageBoxButton.OK, MessageBoxImage.Hand);
-                }
+                    if (ConfigBase.ApplicationSettings.ShowAddonDownloadErrors)
+                    {
+                        SolverenMessageBox.Show("Error: DynamicFileretriever.CheckForLatestVersion - WebException: " + exc + " status =" + exwebstatus + " statusCode=" + (res == null ? "-" : res.StatusCode.ToString()) + Environment.NewLine + ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exc), "ShowAddonDownloadErrors", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    }
 
-                if (res == null)
-                {
-                    return VersionCheckResult.ServerError;
-                }
+                    if (res == null)
+                    {
+                        return VersionCheckResult.ServerError;
+                    }
 
-                if (res.StatusCode != HttpStatusCode.NotFound)
-                {
-                    SolverenAppInfo.StatisticsLogUsage("CheckPackageVersion.WebError");
-                    return VersionCheckResult.ServerError;
-                }
+                    if (res.StatusCode != HttpStatusCode.NotFound)
+                    {
+                        SolverenAppInfo.StatisticsLogUsage("CheckPackageVersion.WebError");
+                        return VersionCheckResult.ServerError;
+                    }
 
-                SolverenAppInfo.StatisticsLogUsage("CheckPackageVersion.WebNotFound");
-                return VersionCheckResult.ServerPackageNotFound; // It could be the case where the file denoted by the URI was not found on the server
+                    SolverenAppInfo.StatisticsLogUsage("CheckPackageVersion.WebNotFound");
+                    return VersionCheckResult.ServerPackageNotFound; // It could be the case where the file denoted by the URI was not found on the server
+                }
             }
             catch (Exception exc)
             {
@@ -776,31 +777,33 @@ namespace DentalConfig
                         {
                             try
                             {
-                                Process pros = new Process();
-                                if (Environment.OSVersion.Version.Major >= 6)
+                                using (Process pros = new Process())
                                 {
-                                    pros.StartInfo.Verb = "runas";
-                                }
+                                    if (Environment.OSVersion.Version.Major >= 6)
+                                    {
+                                        pros.StartInfo.Verb = "runas";
+                                    }
 
-                                pros.StartInfo.FileName = "RUNDLL32.EXE";
-                                pros.StartInfo.Arguments = "SETUPAPI.DLL,SetupCopyOEMInfW \"" + installfile + "\" NULL SPOST_NONE 0 NULL 0 NULL NULL";
-                                pros.StartInfo.WorkingDirectory = Path.GetDirectoryName(installfile);
-                                pros.StartInfo.ErrorDialog = true;
-                                pros.StartInfo.UseShellExecute = true;
+                                    pros.StartInfo.FileName = "RUNDLL32.EXE";
+                                    pros.StartInfo.Arguments = "SETUPAPI.DLL,SetupCopyOEMInfW \"" + installfile + "\" NULL SPOST_NONE 0 NULL 0 NULL NULL";
+                                    pros.StartInfo.WorkingDirectory = Path.GetDirectoryName(installfile);
+                                    pros.StartInfo.ErrorDialog = true;
+                                    pros.StartInfo.UseShellExecute = true;
 
-                                if (!pros.Start())
-                                {
-                                    throw new Exception("Error running InstalAction oem-driver-inf for packgage:" + package.PackageName + " :" + Environment.NewLine + installfile);
-                                }
+                                    if (!pros.Start())
+                                    {
+                                        throw new Exception("Error running InstalAction oem-driver-inf for packgage:" + package.PackageName + " :" + Environment.NewLine + installfile);
+                                    }
 
-                                res += "Installed CopyOEMInf: " + installfile + Environment.NewLine;
-                                try
-                                {
-                                    ProcessHandling.WaitForExit_SafeWithoutMessageStallAndException(pros);
-                                }
-                                catch (Exception)
-                                {
-                                    // just ignore
+                                    res += "Installed CopyOEMInf: " + installfile + Environment.NewLine;
+                                    try
+                                    {
+                                        ProcessHandling.WaitForExit_SafeWithoutMessageStallAndException(pros);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        // just ignore
+                                    }
                                 }
                             }
                             catch (Exception exc)
@@ -832,50 +835,52 @@ namespace DentalConfig
 
                             try
                             {
-                                Process pros = new Process();
-                                if (Environment.OSVersion.Version.Major >= 6)
+                                using (Process pros = new Process())
                                 {
-                                    pros.StartInfo.Verb = "runas";
-                                }
-
-                                if (extension == ".inf")
-                                {
-                                    pros.StartInfo.FileName = "RUNDLL32.EXE";
-                                    pros.StartInfo.Arguments = "SETUPAPI.DLL,InstallHinfSection DefaultInstall 132 \"" + installfile + "\"";
-                                }
-                                else
-                                {
-                                    pros.StartInfo.FileName = installfile;
-                                }
-
-                                if (!string.IsNullOrEmpty(i.ExecutableArguments))
-                                {
-                                    if (pros.StartInfo.Arguments == null)
+                                    if (Environment.OSVersion.Version.Major >= 6)
                                     {
-                                        pros.StartInfo.Arguments = i.ExecutableArguments;
+                                        pros.StartInfo.Verb = "runas";
+                                    }
+
+                                    if (extension == ".inf")
+                                    {
+                                        pros.StartInfo.FileName = "RUNDLL32.EXE";
+                                        pros.StartInfo.Arguments = "SETUPAPI.DLL,InstallHinfSection DefaultInstall 132 \"" + installfile + "\"";
                                     }
                                     else
                                     {
-                                        pros.StartInfo.Arguments += " " + i.ExecutableArguments;
+                                        pros.StartInfo.FileName = installfile;
                                     }
-                                }
-                                pros.StartInfo.WorkingDirectory = Path.GetDirectoryName(installfile);
-                                pros.StartInfo.ErrorDialog = true;
-                                pros.StartInfo.UseShellExecute = true;
 
-                                if (!pros.Start())
-                                {
-                                    throw new Exception("Error running InstalAction for packgage:" + package.PackageName + " :" + Environment.NewLine + installfile);
-                                }
+                                    if (!string.IsNullOrEmpty(i.ExecutableArguments))
+                                    {
+                                        if (pros.StartInfo.Arguments == null)
+                                        {
+                                            pros.StartInfo.Arguments = i.ExecutableArguments;
+                                        }
+                                        else
+                                        {
+                                            pros.StartInfo.Arguments += " " + i.ExecutableArguments;
+                                        }
+                                    }
+                                    pros.StartInfo.WorkingDirectory = Path.GetDirectoryName(installfile);
+                                    pros.StartInfo.ErrorDialog = true;
+                                    pros.StartInfo.UseShellExecute = true;
 
-                                res += "Installed Executable: " + installfile + Environment.NewLine;
-                                try
-                                {
-                                    ProcessHandling.WaitForExit_SafeWithoutMessageStallAndException(pros);
-                                }
-                                catch (Exception)
-                                {
-                                    // just ignore
+                                    if (!pros.Start())
+                                    {
+                                        throw new Exception("Error running InstalAction for packgage:" + package.PackageName + " :" + Environment.NewLine + installfile);
+                                    }
+
+                                    res += "Installed Executable: " + installfile + Environment.NewLine;
+                                    try
+                                    {
+                                        ProcessHandling.WaitForExit_SafeWithoutMessageStallAndException(pros);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        // just ignore
+                                    }
                                 }
                             }
                             catch (Exception exc)
@@ -1235,6 +1240,13 @@ namespace DentalConfig
             {
                 try
                 {
+                    WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+                    bool hasAdministrativeRight = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+                    if (!hasAdministrativeRight)
+                    {
+                        return;
+                    }
+
                     if (File.Exists(installedFlagFile))
                     {
                         File.Delete(installedFlagFile);
@@ -1243,8 +1255,6 @@ namespace DentalConfig
                     File.WriteAllText(installedFlagFile, "Trying installation on " + DateTime.Now + " of package: " + packagename + Environment.NewLine);
                     File.SetLastWriteTimeUtc(installedFlagFile, File.GetLastWriteTimeUtc(vname));
 
-                    WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-                    bool hasAdministrativeRight = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
                     if (hasAdministrativeRight)
                     {
                         string executioninfo = p.RunInstallActions(ConfigBase.ApplicationSettings.AppDir);
@@ -1642,9 +1652,9 @@ namespace DentalConfig
             bool res = false;
             try
             {
-                lock (WebAccessLock)
+                lock (LaunchUpdateHelperSyncObject)
                 {
-                    lock (LaunchUpdateHelperSyncObject)
+                    lock (WebAccessLock)
                     {
 
                         string exe = UpdateHelperExecutable;
@@ -1662,23 +1672,25 @@ namespace DentalConfig
                             return false;
                         }
 
-                        Process pros = new Process();
-                        pros.StartInfo.FileName = exe;
-
-                        pros.StartInfo.Arguments = "\"" + tmpURL + "/" + packageName + ".zip\" \"" + ConfigBase.ApplicationSettings.AppDir + "\" /NoBackupAndProcessCheck";
-
-                        Trace.WriteLine("Launcing Update helper executable: " + exe + " with arguments: " + pros.StartInfo.Arguments);
-                        pros.Start();
-                        ProcessHandling.WaitForExit_SafeWithoutMessageStallAndException(pros);
-
-                        if (pros.ExitCode == 0)
+                        using (Process pros = new Process())
                         {
-                            Trace.WriteLine("Launcing Update helper executable success");
-                            res = true;
-                        }
-                        else
-                        {
-                            Trace.WriteLine("Launcing Update helper executable errorCode=" + pros.ExitCode);
+                            pros.StartInfo.FileName = exe;
+
+                            pros.StartInfo.Arguments = "\"" + tmpURL + "/" + packageName + ".zip\" \"" + ConfigBase.ApplicationSettings.AppDir + "\" /NoBackupAndProcessCheck";
+
+                            Trace.WriteLine("Launcing Update helper executable: " + exe + " with arguments: " + pros.StartInfo.Arguments);
+                            pros.Start();
+                            ProcessHandling.WaitForExit_SafeWithoutMessageStallAndException(pros);
+
+                            if (pros.ExitCode == 0)
+                            {
+                                Trace.WriteLine("Launcing Update helper executable success");
+                                res = true;
+                            }
+                            else
+                            {
+                                Trace.WriteLine("Launcing Update helper executable errorCode=" + pros.ExitCode);
+                            }
                         }
                     }
                 }
