@@ -372,8 +372,8 @@ namespace DentalConfig
   {
    try
    {
-    // The report and comment are placed in the mailto body as they are.
-    System.Diagnostics.Process.Start("mailto:" + ErrorReporting.ErrorEmail + "?subject=Error&body=" + this.ErrorText + ("\n\nUser comment:\n" + UserText));
+    // The report and comment are escaped and placed in the mailto body.
+    System.Diagnostics.Process.Start("mailto:" + ErrorReporting.ErrorEmail + "?subject=Error&body=" + Uri.EscapeDataString(this.ErrorText + ("\n\nUser comment:\n" + UserText)));
    }
    catch (Exception)
    {
