@@ -23,7 +23,7 @@ namespace DentalConfig
                     using (StreamReader stream = new StreamReader(a.GetManifestResourceStream($"{nameof(DentalConfig)}.{nameof(ErrorReportingStaticInfo)}.txt")))
                     {
                         string infoString = stream.ReadToEnd();
-                        infoString = infoString.Trim('\n', '\x07', ' ');
+                        infoString = infoString.Trim('\n', '\r', ' ');
                         return infoString;
                     }
                 }
