@@ -155,8 +155,10 @@ namespace DentalConfig
                                 // Starting a .reg path uses its shell file association, and the
                                 // call waits for it. A start failure is only logged, and the
                                 // registry is still re-read below.
-                                var fthRemoveScriptProcess = Process.Start(new ProcessStartInfo(tempFile));
-                                fthRemoveScriptProcess.WaitForExit();
+                                using (var fthRemoveScriptProcess = Process.Start(new ProcessStartInfo(tempFile)))
+                                {
+                                    fthRemoveScriptProcess.WaitForExit();
+                                }
                             }
                             catch (Exception e)
                             {
