@@ -70,9 +70,13 @@ namespace DentalConfig.GenericLibrary
                 keyword = (string)pi.GetValue(s);
 
             }
+            if (!_DisplayInformationOfLevel.TryGetValue(level, out pi))
+            {
+                return null;
+            }
             KeywordAndDisplayInformation kadi = new KeywordAndDisplayInformation(
                 keyword,
-                (string)_DisplayInformationOfLevel[level].GetValue(s));
+                (string)pi.GetValue(s));
             if(kadi.Keyword == null)
             {
                 return null;
