@@ -251,9 +251,11 @@ namespace DentalConfig.GenericLibrary
                         }
 
                         // success: we found a string resource which has been build into the manifest
-                        Stream stream = assembly.GetManifestResourceStream(found.First());
-                        StreamReader reader = new StreamReader(stream);
-                        return reader.ReadToEnd();
+                        using (Stream stream = assembly.GetManifestResourceStream(found.First()))
+                        using (StreamReader reader = new StreamReader(stream))
+                        {
+                            return reader.ReadToEnd();
+                        }
                     }
                 }
                 catch (Exception)
