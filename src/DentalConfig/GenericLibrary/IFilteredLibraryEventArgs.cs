@@ -40,7 +40,7 @@ namespace DentalConfig.GenericLibrary
 
         public override bool Equals(object obj)
         {
-            if (obj == null || ! obj.GetType().IsValueType)
+            if (obj == null || ! (obj is KeywordAndDisplayInformation))
             {
                 return false;
             }
@@ -53,7 +53,7 @@ namespace DentalConfig.GenericLibrary
 
         public override int GetHashCode()
         {
-            return Keyword.GetHashCode();
+            return Keyword == null ? 0 : Keyword.GetHashCode();
         }
 
         public static bool operator ==(KeywordAndDisplayInformation k1,
