@@ -126,8 +126,10 @@ namespace DentalConfig
       
                         enc.Frames.Add(BitmapFrame.Create(bitmap));
                         enc.Save(outStream);
+                        outStream.Seek(0, SeekOrigin.Begin);
                         out1 = new System.Drawing.Bitmap(outStream);
                         out2 = new System.Drawing.Bitmap(out1);
+                        out1.Dispose();
                     
                 
 
@@ -232,7 +234,7 @@ namespace DentalConfig
                     imageParent.Arrange(new System.Windows.Rect(new System.Windows.Size(renderResolutionWidth, renderResolutionHeight)));
 
                     int renderDestResolutionWidth = (int)((renderResolutionWidth * renderDpiX) / 96.0);
-                    int renderDestResolutionHeight = (int)((renderResolutionHeight * renderDpiX) / 96.0);
+                    int renderDestResolutionHeight = (int)((renderResolutionHeight * renderDpiY) / 96.0);
 
                     rt = DateTime.Now;
                     RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(renderDestResolutionWidth, renderDestResolutionHeight, renderDpiX, renderDpiY, System.Windows.Media.PixelFormats.Pbgra32);
