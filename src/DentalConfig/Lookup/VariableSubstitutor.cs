@@ -73,7 +73,7 @@ namespace DentalConfig.Lookup
             string prefix = prefixGroup.Success ? prefixGroup.Value.ToLowerInvariant() : "";
             string varName = varNameGroup.Success ? varNameGroup.Value : "";
 
-            string origText = varName;
+            string origText = m.Groups["placeholder"].Value;
 
             string replacement = null;
             AbstractLookup variableResolver = null;
