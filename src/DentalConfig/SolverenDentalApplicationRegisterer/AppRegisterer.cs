@@ -44,7 +44,7 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
                     // directly under the root. Any exception, not only an access error, is
                     // reported and read as no access.
                     RegistryKey registry = REGISTRY_ROOT_KEY;
-                    registry.CreateSubKey(".txt");
+                    registry.CreateSubKey(".txt").Close();
                     return true;
                 }
                 catch (Exception ex)
@@ -106,18 +106,15 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
             {
                 // set the command entry to its default value
                 // Software\Classes\<programGroupName>\shell\open\command
-                RegistryKey programGroupRegisty = REGISTRY_ROOT_KEY.CreateSubKey("Software").
-                                                  CreateSubKey("Classes").
-                                                  CreateSubKey(programGroupName);
-
-                // CreateSubKey opens existing keys, so registering again overwrites the command's
-                // default value with the new path. The stored value is the bare executable path
-                // with no argument placeholder.
-                programGroupRegisty.
-                    CreateSubKey("shell").
-                        CreateSubKey("open").
-                            CreateSubKey("command").
-                                SetValue("", executablePath);
+                using (RegistryKey classes = REGISTRY_ROOT_KEY.CreateSubKey(@"Software\Classes"))
+                using (RegistryKey programGroupRegisty = classes.CreateSubKey(programGroupName))
+                {
+                    // CreateSubKey opens existing keys, so registering again overwrites the command's
+                    // default value with the new path. The stored value is the bare executable path
+                    // with no argument placeholder.
+                    using (RegistryKey command = programGroupRegisty.CreateSubKey(@"shell\open\command"))
+                        command.SetValue("", executablePath);
+                }
 
                 success = true;
             }
@@ -182,26 +179,22 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
             try
             {
                 //set the file extension so that the program can be invoked by double-clicking files of an extension
-                RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey("Software").
-                                                            CreateSubKey("Microsoft").
-                                                            CreateSubKey("Windows").
-                                                            CreateSubKey("CurrentVersion").
-                                                            CreateSubKey("Explorer").
-                                                            CreateSubKey("FileExts").
-                                                            CreateSubKey(fileExt);
-
-                RegistryKey openWithProgIds = k.CreateSubKey("OpenWithProgids"); // Adding the (Default) name
-                // The value name carries the group; its data is left empty.
-                openWithProgIds.SetValue(programGroupName, "");
-
-                if (OSUtil.IsWinXPOrLower)
+                using (RegistryKey fileExts = REGISTRY_ROOT_KEY.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts"))
+                using (RegistryKey k = fileExts.CreateSubKey(fileExt))
                 {
-                    k.SetValue("Progid", programGroupName); //only accepted on windows xp if set inside of the file ext
-                }
-                else
-                {
-                    RegistryKey u = k.CreateSubKey("UserChoice"); //new in windows >= 7
-                    u.SetValue("Progid", programGroupName);
+                    using (RegistryKey openWithProgIds = k.CreateSubKey("OpenWithProgids")) // Adding the (Default) name
+                        // The value name carries the group; its data is left empty.
+                        openWithProgIds.SetValue(programGroupName, "");
+
+                    if (OSUtil.IsWinXPOrLower)
+                    {
+                        k.SetValue("Progid", programGroupName); //only accepted on windows xp if set inside of the file ext
+                    }
+                    else
+                    {
+                        using (RegistryKey u = k.CreateSubKey("UserChoice")) //new in windows >= 7
+                            u.SetValue("Progid", programGroupName);
+                    }
                 }
                 ret = true;
             }
@@ -296,23 +289,22 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
         {
             try
             {
-                RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey("Software").
-                                                        CreateSubKey(APPLICATION_INTERNAL_RK).
-                                                        CreateSubKey(APP_INTERNAL_APPS_2_EXT_MAPPING);
-
-                string progName = programGroupName.ToLowerInvariant();
-                string lastExts = (string)k.GetValue(progName, "");
-                string newExt = fileExt.ToLowerInvariant();
-
-                // just add extensions which are not in use
-                if (lastExts != "")
+                using (RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey(@"Software\" + APPLICATION_INTERNAL_RK + @"\" + APP_INTERNAL_APPS_2_EXT_MAPPING))
                 {
-                    bool contains = lastExts.Split(new string[] { ";" }, StringSplitOptions.None).Contains(newExt);
-                    if (!contains)
-                        k.SetValue(progName, lastExts + ";" + newExt);
+                    string progName = programGroupName.ToLowerInvariant();
+                    string lastExts = (string)k.GetValue(progName, "");
+                    string newExt = fileExt.ToLowerInvariant();
+
+                    // just add extensions which are not in use
+                    if (lastExts != "")
+                    {
+                        bool contains = lastExts.Split(new string[] { ";" }, StringSplitOptions.None).Contains(newExt);
+                        if (!contains)
+                            k.SetValue(progName, lastExts + ";" + newExt);
+                    }
+                    else
+                        k.SetValue(progName, newExt);
                 }
-                else
-                    k.SetValue(progName, newExt);
             }
             catch (Exception ex)
             {
@@ -341,17 +333,16 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
 
             try
             {
-                RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey("Software").
-                                                        CreateSubKey(APPLICATION_INTERNAL_RK).
-                                                        CreateSubKey(APP_INTERNAL_APPS_2_EXT_MAPPING);
+                using (RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey(@"Software\" + APPLICATION_INTERNAL_RK + @"\" + APP_INTERNAL_APPS_2_EXT_MAPPING))
+                {
+                    string progName = programGroupName.ToLowerInvariant();
+                    string lastExts = (string)k.GetValue(progName, "");
+                    string fileExt2Check = fileExt.ToLowerInvariant();
 
-                string progName = programGroupName.ToLowerInvariant();
-                string lastExts = (string)k.GetValue(progName, "");
-                string fileExt2Check = fileExt.ToLowerInvariant();
-
-                // An absent mapping value reads as "" and leaves the result false.
-                if (lastExts != "")
-                    res = lastExts.Split(new string[] { ";" }, StringSplitOptions.None).Contains(fileExt2Check);
+                    // An absent mapping value reads as "" and leaves the result false.
+                    if (lastExts != "")
+                        res = lastExts.Split(new string[] { ";" }, StringSplitOptions.None).Contains(fileExt2Check);
+                }
             }
             catch (Exception ex)
             {
@@ -369,19 +360,18 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
         {
             try
             {
-                RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey("Software").
-                                                        CreateSubKey(APPLICATION_INTERNAL_RK).
-                                                        CreateSubKey(APP_INTERNAL_APPS_2_EXT_MAPPING);
-
-                string progName = programGroupName.ToLowerInvariant();
-                string lastExts = (string)k.GetValue(progName, "");
-                string extToRemove = fileExt.ToLowerInvariant();
-
-                if (lastExts != "")
+                using (RegistryKey k = REGISTRY_ROOT_KEY.CreateSubKey(@"Software\" + APPLICATION_INTERNAL_RK + @"\" + APP_INTERNAL_APPS_2_EXT_MAPPING))
                 {
-                    List<string> items = lastExts.Split(new string[] { ";" }, StringSplitOptions.None).ToList();
-                    items.Remove(extToRemove);
-                    k.SetValue(progName, string.Join(";", items.ToArray()));
+                    string progName = programGroupName.ToLowerInvariant();
+                    string lastExts = (string)k.GetValue(progName, "");
+                    string extToRemove = fileExt.ToLowerInvariant();
+
+                    if (lastExts != "")
+                    {
+                        List<string> items = lastExts.Split(new string[] { ";" }, StringSplitOptions.None).ToList();
+                        items.Remove(extToRemove);
+                        k.SetValue(progName, string.Join(";", items.ToArray()));
+                    }
                 }
             }
             catch (Exception ex)
