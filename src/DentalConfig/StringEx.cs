@@ -16,7 +16,7 @@ namespace DentalConfig
                 var truncatedTextLength = maxLength - suffix.Length;
                 if (truncatedTextLength <= 0)
                 {
-                    return result;
+                    return text != null && text.Length > maxLength ? text.Substring(0, maxLength) : result;
                 }
                 if (text != null && text.Length > maxLength)
                 {
