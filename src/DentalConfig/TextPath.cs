@@ -292,7 +292,7 @@ namespace DentalConfig
             // black brush is needed by the constructor but never reaches the screen: only the
             // geometry is kept, and the Shape's own brushes paint it.
             var formattedText = new FormattedText(
-                Text,
+                Text ?? String.Empty,
                 System.Threading.Thread.CurrentThread.CurrentUICulture,
                 FlowDirection.LeftToRight,
                 new Typeface(FontFamily, FontStyle, FontWeight, FontStretch),
