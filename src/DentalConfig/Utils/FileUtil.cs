@@ -211,7 +211,7 @@ namespace DentalConfig.Utils
                 var worked = SetReadEveryonePermissionsForFile(file);
                 if (worked)
                 {
-                    return File.ReadAllText(file);
+                    return File.ReadAllText(file, Encoding.Default);
                 }
                 throw ex;
             }
@@ -230,7 +230,7 @@ namespace DentalConfig.Utils
                 var worked = SetReadEveryonePermissionsForFile(file);
                 if (worked)
                 {
-                    return File.ReadAllLines(file);
+                    return File.ReadAllLines(file, Encoding.Default);
                 }
                 throw ex;
             }
@@ -478,7 +478,7 @@ namespace DentalConfig.Utils
         {
             if (wildcards == null || !wildcards.Any())
             {
-                wildcards = new List<string> { "*.*" };
+                wildcards = new List<string> { "*" };
             }
             return IsFilenameMatchesWildcard(fileName, string.Join(";", wildcards));
         }
@@ -750,7 +750,7 @@ namespace DentalConfig.Utils
 
             public static FileStream Create(string path)
             {
-                return Open(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                return Open(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
             }
 
             public static bool FileEquals(string fileName1, string fileName2)
