@@ -214,7 +214,7 @@ namespace DentalConfig.Utils.FileUtils
             }
             else
             {
-                if (dontLookForChangedFiles && !dontLookForChangedFolders)
+                if (dontLookForChangedFiles && dontLookForChangedFolders)
                 {
                     Trace.WriteLine("Old cache could be loaded. We do NOT check if its still valid (check must be done outside or cache file must be deleted after changes)");
                     fcshcToRet = fcshc;
