@@ -9,7 +9,7 @@ namespace DentalConfig.Utils
     public class ImageUtils
     {
         public static Stream CreateRotateImageMemoryStream(Stream s, double angle) {
-            var img = Image.FromStream(s);
+            using (var img = Image.FromStream(s))
             using (Bitmap bitmap = RotateImage(img, (float)angle)) {
                 MemoryStream mst = new MemoryStream();
                 bitmap.Save(mst, img.RawFormat);
