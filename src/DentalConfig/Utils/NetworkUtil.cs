@@ -108,8 +108,12 @@ namespace DentalConfig.Utils
                 //can be disastrous in terms of performance and disk spin ups.
                 try
                 {
-                    tcpc.Connect(ip, port);
-                    isOnline = true;
+                    var ar = tcpc.BeginConnect(ip, port, null, null);
+                    if (ar.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout : -1))
+                    {
+                        tcpc.EndConnect(ar);
+                        isOnline = true;
+                    }
                 }
                 catch (Exception ex)
                 {
