@@ -150,6 +150,9 @@ namespace DentalConfig.Utils
             }
         }
 
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<Tuple<Type, string>, XmlSynonymSerializer> nestedSerializers =
+            new System.Collections.Concurrent.ConcurrentDictionary<Tuple<Type, string>, XmlSynonymSerializer>();
+
         static bool IsAnnotatedWithXmlIgnore(System.Reflection.MemberInfo mi) =>
             mi != null && mi.GetCustomAttribute<System.Xml.Serialization.XmlIgnoreAttribute>() != null;
 
@@ -224,8 +227,8 @@ namespace DentalConfig.Utils
 
             if (member != null) {
                 try {
-                var nestedType = new XmlSynonymSerializer(type, 
-                    new XmlRootAttribute(e.Element.Name));
+                var nestedType = nestedSerializers.GetOrAdd(Tuple.Create(type, e.Element.Name),
+                    k => new XmlSynonymSerializer(k.Item1, new XmlRootAttribute(k.Item2)));
                 	
                     object memberValue;
                     using (var stringReader = new StringReader(e.Element.OuterXml)) {
