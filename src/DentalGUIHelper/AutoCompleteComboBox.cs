@@ -45,6 +45,8 @@ namespace DentalGUIHelper
 			_LastIndexBeforeChange = -1;
 
 			DropDownClosed += (_, __) => ClearFilter();
+			Unloaded += (_, __) => { if (ItemsSource != null) { CollectionViewSource.GetDefaultView(ItemsSource).Filter -= FilterPredicate; } };
+			Loaded += (_, __) => { if (ItemsSource != null) { ICollectionView view = CollectionViewSource.GetDefaultView(ItemsSource); view.Filter -= FilterPredicate; view.Filter += FilterPredicate; } };
 		}
 
 		protected TextBox EditableTextBox
@@ -82,9 +84,9 @@ namespace DentalGUIHelper
 			currentFilter = string.Empty;
 			RefreshFilter();
 
-			if (SelectedItem == null && IsRestoringSelectedItem && _LastIndexBeforeChange != -1 && _LastIndexBeforeChange < Items.Count)
+			if (SelectedItem == null && IsRestoringSelectedItem && _LastItemBeforeChange != null && Items.Contains(_LastItemBeforeChange))
 			{
-				SelectedItem = Items.GetItemAt(_LastIndexBeforeChange);
+				SelectedItem = _LastItemBeforeChange;
 			}
 		}
 
@@ -179,10 +181,12 @@ namespace DentalGUIHelper
 		}
 
 		protected int _LastIndexBeforeChange;
+		private object _LastItemBeforeChange;
 
 		protected override void OnSelectionChanged(SelectionChangedEventArgs e)
 		{
 			_LastIndexBeforeChange = (SelectedIndex == -1)? _LastIndexBeforeChange: SelectedIndex;
+			_LastItemBeforeChange = (SelectedIndex == -1) ? _LastItemBeforeChange : SelectedItem;
 			base.OnSelectionChanged(e);
 		}
 		protected override void OnPreviewGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
