@@ -11,8 +11,10 @@ namespace DentalGUIHelper {
 
         public BackgroundHourGlassHolder() {
             if (System.Threading.Interlocked.Increment(ref _lockCount) == 1) {
-                if (_disableNormalHourGlassLock == null) {
-                    _disableNormalHourGlassLock = new HourGlassHolder.TemporaryDisabledLock();
+                lock (_disableLockSync) {
+                    if (_lockCount > 0 && _disableNormalHourGlassLock == null) {
+                        _disableNormalHourGlassLock = new HourGlassHolder.TemporaryDisabledLock();
+                    }
                 }
                 ToggleCursor(true);
             }
@@ -22,14 +24,17 @@ namespace DentalGUIHelper {
             disposed = true;
             if (System.Threading.Interlocked.Decrement(ref _lockCount) == 0) {
                 ToggleCursor(false);
-                if (_disableNormalHourGlassLock != null) {
-                    _disableNormalHourGlassLock.Dispose();
-                    _disableNormalHourGlassLock = null;
+                lock (_disableLockSync) {
+                    if (_lockCount == 0 && _disableNormalHourGlassLock != null) {
+                        _disableNormalHourGlassLock.Dispose();
+                        _disableNormalHourGlassLock = null;
+                    }
                 }
             }
         }
 
         private static HourGlassHolder.TemporaryDisabledLock _disableNormalHourGlassLock = null;
+        private static readonly object _disableLockSync = new object();
         private bool disposed = false;
         private static int _lockCount = 0;
 
