@@ -53,7 +53,7 @@ namespace DentalGUIHelper
             this.KeywordWindowPosition = keywordWindowPositionFile_if_ends_with_exclamation_mark_the_file_is_reacreated_on_program_start;
             try
             {
-                this.Owner = owner;
+                base.Owner = owner;
                 this.Owner.LocationChanged += new EventHandler(this.Owner_LocationChanged);
                 this.Owner.StateChanged += new EventHandler(this.Owner_StateChanged);
                 this.Owner.SizeChanged += new SizeChangedEventHandler(this.Owner_SizeChanged); //to update if element size changes (but without changing location)
