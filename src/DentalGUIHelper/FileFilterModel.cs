@@ -78,7 +78,7 @@ namespace DentalGUIHelper
             set
             {
                 _part = value;
-                OnPropertyChanged(new PropertyChangedEventArgs("Part"));
+                OnPropertyChanged("Part");
             }
         }
 
