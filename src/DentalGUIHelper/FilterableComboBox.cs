@@ -37,6 +37,8 @@ namespace DentalGUIHelper
 
             if (String.IsNullOrWhiteSpace(filter))
             {
+                textBlock.Text = null;
+                textBlock.Text = oldText;
                 return;
             }
             var rxFilter = new Regex("(" + Regex.Escape(filter) + ")", RegexOptions.IgnoreCase);
