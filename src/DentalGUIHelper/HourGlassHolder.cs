@@ -345,6 +345,7 @@ namespace DentalGUIHelper {
                                         if (!positionUnchanged) {
                                             var newstate = State;
                                             if (state != newstate) {
+                                                state = newstate;
                                                 if (
                                                     (newstate == HourGlassHolderState.None)
                                                     || (
