@@ -102,6 +102,9 @@ namespace DentalGUIHelper
             }
             set {
                 _iconPosition = value;
+
+                if (_baseButton != null)
+                    UpdateButton();
             }
         }
 
@@ -117,7 +120,7 @@ namespace DentalGUIHelper
 
                 _buttonContentPosition = value;
 
-                _contentPositionUpToDate = UpdateButtonContentPosition() ? true : updated;
+                _contentPositionUpToDate = UpdateButtonContentPosition() ? true : (updated && _contentPositionUpToDate);
             }
         }
 
