@@ -106,6 +106,7 @@ namespace DentalGUIHelper {
                     }
                 } catch (Exception ex) {
                     SolverenMessageBox.Show(ConfigBase.Translation["ErrorGeneratingPagesToPrint"] + Environment.NewLine + ex);
+                    fd = null;
                 }
 
                 if (fd != null) {
