@@ -379,7 +379,7 @@ namespace DentalGUIHelper
                 _notifications.Remove(notification);
             }
             // The oldest buffered notice fills the freed slot.
-            if (_buffer.Count > 0)
+            if (_buffer.Count > 0 && _notifications.Count < MAX_NOTIFICATIONS)
             {
                 _notifications.Add(_buffer[0]);
                 _buffer.RemoveAt(0);
