@@ -73,6 +73,7 @@ namespace DentalGUIHelper.Reporting
         public SolverenDocument Create()
         {
             _doc = new SolverenDocument();
+            _pageCounter = 0;
             _doc.PageOrientation = _reportConfig.PageOrientation;
             _doc.DocumentName = _reportConfig.DocumentName;
             _doc.PageMargins = _reportConfig.PageMargins;
@@ -498,6 +499,7 @@ namespace DentalGUIHelper.Reporting
                 // Example: 600 available and item heights 250, 250, 200. The first two fit with
                 // 100 left, the third does not, so _index is 2 and more content remains.
                 _hasMoreContent = _index < Items.Count;
+                if (!_hasMoreContent) _index = 0;
             }
             // all rendered elements are added to a dockpanel for proper spacing, and it is itself the actual content
             DockPanel content = new DockPanel();
