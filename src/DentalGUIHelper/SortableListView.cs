@@ -340,7 +340,7 @@ namespace DentalGUIHelper
 
             // Added after the primary, so it only breaks ties. With primary Name ascending and
             // secondary Date descending, equal names are ordered by newest date first.
-            if (SortColumnSecondary != null)
+            if (SortColumnSecondary != null && SortColumnSecondary.AllowSorting != false && !String.IsNullOrEmpty(SortColumnSecondary.SortPropertyName))
             {
                 dataView.SortDescriptions.Add(new SortDescription(SortColumnSecondary.SortPropertyName, SortDirectionSecondary));
             }
