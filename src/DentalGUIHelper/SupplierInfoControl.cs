@@ -124,6 +124,7 @@ namespace DentalGUIHelper
             set
             {
                 UnsignedAttachmentWarningIcon.Visibility = (value ? Visibility.Visible : Visibility.Collapsed);
+                UnsignedAttachmentWarningText.Visibility = (value ? Visibility.Visible : Visibility.Collapsed);
                 if (value)
                 {
                     UnsignedAttachmentWarningIcon.ToolTip = DentalConfig.ConfigBase.Translation["UnsignedAttachmentWarning"];
