@@ -38,10 +38,10 @@ namespace DentalGUIHelper
             if( args == null )
                 return null;
 
-            // Returns null at once when the event's Source is itself a TreeViewItem. Otherwise the
+            // Returns the event's Source at once when it is itself a TreeViewItem. Otherwise the
             // item is found from the element actually hit.
             if (args.Source is TreeViewItem)
-                return null;
+                return (TreeViewItem)args.Source;
 
             DependencyObject dpObject = args.OriginalSource as DependencyObject;
             if (dpObject != null)
@@ -145,10 +145,10 @@ namespace DentalGUIHelper
                 TreeViewItem item = parentContainer.ItemContainerGenerator.ContainerFromItem(o) as TreeViewItem;
                 if (item != null && item.Items.Count > 0)
                 {
-                    // Only the direct child containers of the given control are collapsed. Nested
-                    // items keep their own IsExpanded value and stay hidden under their collapsed
-                    // parent.
+                    // Each child container is collapsed, then its own nested items are collapsed
+                    // in turn.
                     item.IsExpanded = false;
+                    CollapseSubContainers(item);
                 }
             }
 
