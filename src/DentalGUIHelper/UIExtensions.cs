@@ -16,7 +16,7 @@ namespace DentalGUIHelper
 			foreach (var propInfo in propertyInfos)
 			{
 				var sourcePropInfo = source.GetType().GetProperty(propInfo.Name);
-                if (propInfo.CanWrite)
+                if (propInfo.CanWrite && sourcePropInfo != null)
                 {
 					propInfo.SetValue(destination, sourcePropInfo.GetValue(source, null), null);
                 } 
