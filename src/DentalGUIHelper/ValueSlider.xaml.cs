@@ -1729,12 +1729,20 @@ namespace DentalGUIHelper
                             s = (ListBoxItem)(this.myListBox.ItemContainerGenerator.ContainerFromIndex(i));
                             if (s != null && s.IsMouseOver)
                             {
-                                // The entry's display text is read back with double.TryParse in
-                                // the current culture, and that number is removed from the stored
-                                // list.
+                                // The stored value whose display text matches the entry is removed
+                                // from the stored list; if none matches, the text is read back with
+                                // double.TryParse in the current culture.
                                 string deleteValueText = (s.Content as TextBlock).Text;
                                 double deleteValue = Double.NaN;
-                                Double.TryParse(deleteValueText, out deleteValue);
+                                if (_savedValues != null && !string.IsNullOrEmpty(AutoCompleteContext) && _savedValues.ContainsKey(AutoCompleteContext))
+                                    foreach (double storedValue in _savedValues[AutoCompleteContext])
+                                        if (string.Equals(ConvertValueToTextBox(storedValue), deleteValueText))
+                                        {
+                                            deleteValue = storedValue;
+                                            break;
+                                        }
+                                if (Double.IsNaN(deleteValue))
+                                    Double.TryParse(deleteValueText, out deleteValue);
                                 if (!Double.IsNaN(deleteValue))
                                     try
                                     {
@@ -3659,13 +3667,12 @@ namespace DentalGUIHelper
 
         /// <summary>
         /// Writes all contexts back to the file; stored values reach disk only when this is called.
-        /// An empty dictionary writes nothing and leaves an earlier file unchanged; write failures
-        /// are ignored.
+        /// An empty dictionary writes an empty file; write failures are ignored.
         /// </summary>
         public static void SaveStoredValues()
         {
-            // Nothing is written when no values exist or none were loaded.
-            if (_savedValues == null || _savedValues.Count <= 0)
+            // Nothing is written when no values were loaded.
+            if (_savedValues == null)
                 return;
             string fileFullPath = Path.Combine(ConfigBase.ApplicationSettings.UserSettingsStorageDir, _savedValuesFile);
             string dir = Path.GetDirectoryName(fileFullPath);
