@@ -252,10 +252,10 @@ namespace DentalHelperLib
                     File.SetAttributes(sFileName, System.IO.FileAttributes.Normal);
                 }
 
-                String sExt = Path.GetExtension(sFileName);
+                String sExt = Path.GetExtension(sFileName).ToLowerInvariant();
                 BitmapEncoder oEncoder = null;
 
-                using (FileStream oFs = new FileStream(sFileName, FileMode.Create))
+                using (FileStream oFs = new FileStream(sFileName, FileMode.OpenOrCreate))
                 {
                     switch (sExt)
                     {
@@ -279,8 +279,13 @@ namespace DentalHelperLib
                             break;
                     }
 
+                    if (oEncoder == null)
+                        return false;
+
                     oEncoder.Frames.Add(BitmapFrame.Create(oBitmap));
+                    oFs.SetLength(0);
                     oEncoder.Save(oFs);
+                    oFs.Close();
 
                     System.Diagnostics.Process.Start(sFileName);
 
