@@ -156,7 +156,7 @@ namespace dorlaNia.Model
             if (ScanDataType == ScanDataType.Overview)
             {
                 bool upper = true, lower = true;
-                foreach (int i in ToothNumber)
+                foreach (int i in ToothNumber ?? new List<int>())
                 {
                     bool tf = ToothServices.TOOTH_NUMBER_IS_UPPER_JAW(i);
                     upper &= !tf;
@@ -170,7 +170,7 @@ namespace dorlaNia.Model
                 {
                     result += "[UJ]"; //UJ=Upper Jaw
                 }
-                else if (ToothNumber.Count > 0)
+                else if (ToothNumber != null && ToothNumber.Count > 0)
                 {
                     result += "[" + String.Join(",", ToothNumber) + "]";
                 }
@@ -178,7 +178,7 @@ namespace dorlaNia.Model
             else if (Strategy != ScanType.VestibularRegistrationScan)
             {
                 //DFF+ hack: We do not want to change the VestibularRegistrationScan file format
-                if (ToothNumber.Count > 0)
+                if (ToothNumber != null && ToothNumber.Count > 0)
                 {
                     result += "[" + String.Join(",", ToothNumber) + "]";
                 }
@@ -204,7 +204,7 @@ namespace dorlaNia.Model
         {
             return ScanDataType == esd.ScanDataType
                 && Strategy == esd.Strategy
-                && ToothNumber.SequenceEqual(Sorted(esd.Teeth))
+                && (ToothNumber ?? new List<int>()).SequenceEqual(Sorted(esd.Teeth) ?? new List<int>())
                 && Origin == origin;
         }
 
