@@ -68,6 +68,8 @@ namespace dorlaNia.Model
             {
                 // Counts valid numbers in the upper jaw and valid numbers outside it; true only
                 // when both counts are positive, so invalid numbers count for neither jaw.
+                if (ToothNumber == null)
+                    return false;
                 var up = ToothNumber.Count(t => ToothServices.TOOTH_NUMBER_IS_UPPER_JAW(t) && ToothServices.VALID_TOOTH_NUMBER(t));
                 var down = ToothNumber.Count(t => !ToothServices.TOOTH_NUMBER_IS_UPPER_JAW(t) && ToothServices.VALID_TOOTH_NUMBER(t));
                 return up > 0 && down > 0;
