@@ -178,7 +178,9 @@ namespace dorlaNia.Model
                 SituScan = this.SituScan,
                 ReconstructionType = this.ReconstructionType,
                 DieDescription = this.DieDescription,
-                MesialConnector = this.MesialConnector
+                MesialConnector = this.MesialConnector,
+                AestheticPlateScan = this.AestheticPlateScan,
+                ImplantType = this.ImplantType
             };
 
             return clone;
