@@ -97,13 +97,14 @@ namespace dorlaNia.Model
         public AntagonistType AntagonistType;
 
         private string _AntagonistTypeForXmlDeserialization;
+        private AntagonistType _AntagonistTypeDeserialized;
 
         [XmlElement("AntagonistType")]
         public string AntagonistTypeForXmlDeserialization
         {
             get
             {
-                if (!string.IsNullOrWhiteSpace(_AntagonistTypeForXmlDeserialization))
+                if (!string.IsNullOrWhiteSpace(_AntagonistTypeForXmlDeserialization) && AntagonistType == _AntagonistTypeDeserialized)
                     return _AntagonistTypeForXmlDeserialization;
                 return AntagonistType.ToString();
             }
@@ -138,6 +139,7 @@ namespace dorlaNia.Model
                     if (AntagonistType == AntagonistType.Undefined)
                         DentalConfig.ErrorReporting.HandleException(new Exception("Unknown AntagonistType=" + _AntagonistTypeForXmlDeserialization));
                 }
+                _AntagonistTypeDeserialized = AntagonistType;
             }
         }
 
