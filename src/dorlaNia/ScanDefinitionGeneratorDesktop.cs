@@ -481,7 +481,7 @@ namespace dorlaNia
                 {
                     if (isUpperTooth)
                     {
-                        lower.Add(sd);
+                        upper.Add(sd);
                     }
                     else
                     {
