@@ -70,7 +70,7 @@ namespace dorlaNia
                 string implantReferenceObjectFileName = null;
                 implantReferenceObjectFileName = WorkingCopy.ProjectPath + @"\" + WorkingCopy.ProjectName + "-upperjaw-implantreference" + DentalProjectNaming.MESH_EXT;
 
-                IList<string> toothNrs = GetTeethNumberLocalized(WorkingCopy.TeethInUpperJaw);
+                IList<string> toothNrs = GetTeethNumberLocalized(WorkingCopy.SeparateScanAbutmentScanTeethUpper);
                 string toothNrsStr = toothNrs.ListAsString(" ");
 
                 scanDefList.Add(CreateScanDefinition(implantReferenceObjectFileName, ScanType.ImplantReferenceObjectForRegistration, ScanDataType.Registration
@@ -84,7 +84,7 @@ namespace dorlaNia
                 string implantReferenceObjectFileName = null;
                 implantReferenceObjectFileName = WorkingCopy.ProjectPath + @"\" + WorkingCopy.ProjectName + "-lowerjaw-implantreference" + DentalProjectNaming.MESH_EXT;
 
-                IList<string> toothNrs = GetTeethNumberLocalized(WorkingCopy.TeethInLowerJaw);
+                IList<string> toothNrs = GetTeethNumberLocalized(WorkingCopy.SeparateScanAbutmentScanTeethLower);
                 string toothNrsStr = toothNrs.ListAsString(" ");
 
                 scanDefList.Add(CreateScanDefinition(implantReferenceObjectFileName, ScanType.ImplantReferenceObjectForRegistration, ScanDataType.Registration
