@@ -168,6 +168,8 @@ namespace dorlaNia
 
             int xScanPos = ScanDataTypeSortOrder.IndexOf(x.ScanDataType);
             int yScanPos = ScanDataTypeSortOrder.IndexOf(y.ScanDataType);
+            if (xScanPos < 0) { xScanPos = ScanDataTypeSortOrder.Count + (int)x.ScanDataType; }
+            if (yScanPos < 0) { yScanPos = ScanDataTypeSortOrder.Count + (int)y.ScanDataType; }
 
             if (xScanPos == yScanPos && _putMultiTeethInFront)
             {
