@@ -51,12 +51,16 @@ namespace dorlaNia
         /// </summary>
         public static bool operator ==(ScanErrorObject s1, ScanErrorObject s2)
         {
+            if (ReferenceEquals(s1, s2))
+                return true;
+            if ((object)s1 == null || (object)s2 == null)
+                return false;
             return s1.ErrorCode == s2.ErrorCode; ;
         }
 
         public static bool operator !=(ScanErrorObject s1, ScanErrorObject s2)
         {
-            return s1.ErrorCode != s2.ErrorCode; 
+            return !(s1 == s2);
         }
 
         public override int GetHashCode()
