@@ -20,6 +20,7 @@ namespace DentalConfig.Tests
         {
             Environment.SetEnvironmentVariable("CFG_T", "X1");
             Assert.Equal("X1/data", VariableSubstitutor.Environment.Replace("%{env:CFG_T}/data"));
+            Assert.Equal("%{env:CFG_UNSET_T}/data", VariableSubstitutor.Environment.Replace("%{env:CFG_UNSET_T}/data"));
         }
 
         [Fact]

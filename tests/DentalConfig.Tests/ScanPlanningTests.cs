@@ -28,9 +28,10 @@ namespace DentalConfig.Tests
             var bite = Job(ScanDataType.Registration, 16, 46);
             var upperWaxup = Job(ScanDataType.Waxup, 14);
             var upperPrep = Job(ScanDataType.Preparation, 16);
-            var list = new List<ExtendedScanDefinition> { lowerPrep, bite, upperWaxup, upperPrep };
+            var upperGingiva = Job(ScanDataType.Gingiva, 15);
+            var list = new List<ExtendedScanDefinition> { upperGingiva, lowerPrep, bite, upperWaxup, upperPrep };
             UpperThenLowerThenBothScanDefinitionComparer.Sort(list, new List<ScanDataType> { ScanDataType.Waxup, ScanDataType.Preparation, ScanDataType.Registration }, false);
-            Assert.Equal(new[] { upperWaxup, upperPrep, lowerPrep, bite }, list);
+            Assert.Equal(new[] { upperWaxup, upperPrep, upperGingiva, lowerPrep, bite }, list);
 
             var antagonist = Job(ScanDataType.Antagonist, 16);
             var mushBite = new List<ExtendedScanDefinition> { lowerPrep, antagonist };
@@ -65,6 +66,9 @@ namespace DentalConfig.Tests
             Assert.False(antagonistOnly.IsUpperAntagonist);
 
             Assert.Equal(PreparationTypes.Pontic, new Tooth { PreparationType = PreparationTypes.Crown, ImplantType = ImplantTypes.SubstructureScan }.PreparationType);
+            var clone = (Tooth)new Tooth { Number = 21, ImplantType = ImplantTypes.CustomAbutment, AestheticPlateScan = true }.Clone();
+            Assert.Equal(ImplantTypes.CustomAbutment, clone.ImplantType);
+            Assert.True(clone.AestheticPlateScan);
         }
 
         [Fact]
@@ -81,7 +85,11 @@ namespace DentalConfig.Tests
             Assert.Equal(AntagonistType.RegisteredJaws, back.AntagonistType);
 
             Assert.Equal(AntagonistType.RegisteredJaws, new Treatment { AntagonistTypeForXmlDeserialization = "RegisteredJaws=3" }.AntagonistType);
-            Assert.Equal(AntagonistType.ArticulatorUndefined, new Treatment { AntagonistTypeForXmlDeserialization = "Articulator_X=1" }.AntagonistType);
+            var old = new Treatment { AntagonistTypeForXmlDeserialization = "Articulator_X=1" };
+            Assert.Equal(AntagonistType.ArticulatorUndefined, old.AntagonistType);
+            Assert.Equal("Articulator_X", old.AntagonistTypeForXmlDeserialization);
+            old.AntagonistType = AntagonistType.MushBite;
+            Assert.Equal("MushBite", old.AntagonistTypeForXmlDeserialization);
         }
 
         [Fact]
