@@ -1255,17 +1255,14 @@ namespace DentalConfig
                     File.WriteAllText(installedFlagFile, "Trying installation on " + DateTime.Now + " of package: " + packagename + Environment.NewLine);
                     File.SetLastWriteTimeUtc(installedFlagFile, File.GetLastWriteTimeUtc(vname));
 
-                    if (hasAdministrativeRight)
+                    string executioninfo = p.RunInstallActions(ConfigBase.ApplicationSettings.AppDir);
+                    if (executioninfo == null)
                     {
-                        string executioninfo = p.RunInstallActions(ConfigBase.ApplicationSettings.AppDir);
-                        if (executioninfo == null)
-                        {
-                            return;
-                        }
-
-                        File.WriteAllText(installedFlagFile, executioninfo);
-                        File.SetLastWriteTimeUtc(installedFlagFile, File.GetLastWriteTimeUtc(vname));
+                        return;
                     }
+
+                    File.WriteAllText(installedFlagFile, executioninfo);
+                    File.SetLastWriteTimeUtc(installedFlagFile, File.GetLastWriteTimeUtc(vname));
                 }
                 catch (Exception)
                 {
