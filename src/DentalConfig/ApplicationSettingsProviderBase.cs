@@ -1210,54 +1210,62 @@ namespace DentalConfig
                 Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache starting ...");
                 _RunPrefetchAppDirFolderStructureToWindowsCacheTask = new System.Threading.Thread(new ParameterizedThreadStart((object o) =>
                 {
-                    Stopwatch w = new Stopwatch();
-                    w.Start();
-                    Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache running ...");
-                    string appdir = ap.AppDir;
-                    if (ap == null || !Directory.Exists(ap.AppDir))
-                        return;
-                    List<string> dirs = new List<string>();
-                    foreach (string d in Directory.EnumerateDirectories(appdir))
+                    try
                     {
-                        dirs.Add(d);
-                        if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
-                            break;
-
-                        foreach (string d2 in Directory.EnumerateDirectories(d))
+                        Stopwatch w = new Stopwatch();
+                        w.Start();
+                        Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache running ...");
+                        string appdir = ap.AppDir;
+                        if (ap == null || !Directory.Exists(ap.AppDir))
+                            return;
+                        List<string> dirs = new List<string>();
+                        foreach (string d in Directory.EnumerateDirectories(appdir))
                         {
-                            dirs.Add(d2);
+                            dirs.Add(d);
+                            if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
+                                break;
+
+                            foreach (string d2 in Directory.EnumerateDirectories(d))
+                            {
+                                dirs.Add(d2);
+                                if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
+                                    break;
+                            }
+                        }
+
+                        List<string> lvl2 = new List<string>();
+                        List<string> files = new List<string>();
+                        foreach (string dir in dirs)
+                        {
+                            foreach (string d in Directory.EnumerateDirectories(dir))
+                            {
+                                lvl2.Add(d);
+                                if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
+                                    break;
+                            }
+                            foreach (string d in Directory.EnumerateFiles(dir))
+                            {
+                                files.Add(d);
+                                if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
+                                    break;
+                            }
                             if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
                                 break;
                         }
-                    }
 
-                    List<string> lvl2 = new List<string>();
-                    List<string> files = new List<string>();
-                    foreach (string dir in dirs)
-                    {
-                        foreach (string d in Directory.EnumerateDirectories(dir))
+                        if (RunPrefetchAppDirFolderStructureToWindowsCache_RunTheseDelegateAtEndOfThread != null)
                         {
-                            lvl2.Add(d);
-                            if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
-                                break;
+                            RunPrefetchAppDirFolderStructureToWindowsCache_RunTheseDelegateAtEndOfThread(null, null);
                         }
-                        foreach (string d in Directory.EnumerateFiles(dir))
-                        {
-                            files.Add(d);
-                            if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
-                                break;
-                        }
-                        if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck())
-                            break;
-                    }
 
-                    if (RunPrefetchAppDirFolderStructureToWindowsCache_RunTheseDelegateAtEndOfThread != null)
+                        w.Stop();
+                        Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache finished ... prefetched trees for dirs=" + (dirs.Count + lvl2.Count) + " files=" + files.Count + " in " + w.ElapsedMilliseconds + " ms in " + appdir + " - cancled=" + _PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck());
+                    }
+                    catch (Exception exc)
                     {
-                        RunPrefetchAppDirFolderStructureToWindowsCache_RunTheseDelegateAtEndOfThread(null, null);
+                        // a folder that goes away or cannot be read ends the prefetch, not the process
+                        Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache failed: " + exc.Message);
                     }
-
-                    w.Stop();
-                    Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache finished ... prefetched trees for dirs=" + (dirs.Count + lvl2.Count) + " files=" + files.Count + " in " + w.ElapsedMilliseconds + " ms in " + appdir + " - cancled=" + _PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck());
                 }));
                 _RunPrefetchAppDirFolderStructureToWindowsCacheTask.Priority = System.Threading.ThreadPriority.Lowest;
                 _RunPrefetchAppDirFolderStructureToWindowsCacheTask.Start();

@@ -961,7 +961,10 @@ namespace DentalConfig {
             var oheh = OnHandleExceptionEvent;
             if(oheh != null) {
                 Console.WriteLine("InvokeOnHandleExceptionActionDelegate..." + e + " wasHandles=" + wasHandled);
-                if(Monitor.TryEnter(oheh, 1000) && !_OnHandleExceptionEventRunning) {
+                var entered = Monitor.TryEnter(oheh, 1000);
+                if(entered && _OnHandleExceptionEventRunning) { // re-entered on the running handler's thread
+                    Monitor.Exit(oheh);
+                } else if(entered) {
                     try {
                         _OnHandleExceptionEventRunning = true;
                         try {

@@ -93,7 +93,8 @@ namespace DentalConfig
                         if (Image.ToLowerInvariant().EndsWith(".xaml"))
                         {
                             //WinForm doesn't support vector grahpics -> Convert vector pipeline icon to low resolution bitmap
-                            return BitmapWPFToBitmap(BitmapWPF);
+                            var bitmapWPF = BitmapWPF;
+                            return bitmapWPF == null ? null : BitmapWPFToBitmap(bitmapWPF);
                         }
 
 

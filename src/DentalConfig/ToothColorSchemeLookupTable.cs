@@ -44,7 +44,7 @@ namespace DentalConfig
                     var thisMatch = thisEntry.MatchList.FirstOrDefault(n => string.Equals(n.ColorName, m.ColorName, StringComparison.InvariantCultureIgnoreCase));
                     if (thisMatch != null)
                     {
-                        if (!overwriteExisting)
+                        if (overwriteExisting)
                         {
                             thisMatch.Matching = m.Matching;
                         }

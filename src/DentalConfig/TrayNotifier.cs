@@ -127,7 +127,7 @@ namespace DentalConfig
         }
         public void HideApplicationToTray()
         {
-            if (CloseAppDone)
+            if (CloseAppDone || _trayIcon == null)
                 return;
 
             // The icon becomes visible before the windows hide, so the user keeps a way back.

@@ -56,7 +56,8 @@ namespace DentalGUIHelper
         {
             get
             {
-                return GetSelectedFiles(Root).Result;
+                // run off the calling thread, so awaits that resume on a blocked UI thread cannot deadlock
+                return Task.Run(() => GetSelectedFiles(Root)).Result;
             }
         }
 

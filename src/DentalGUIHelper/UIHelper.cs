@@ -62,6 +62,7 @@ namespace DentalGUIHelper
 				using (var streamImage = new System.IO.MemoryStream())
 				{
 					enc.Result.Save(streamImage);
+					streamImage.Position = 0;
 					image.BeginInit();
 					image.CacheOption = BitmapCacheOption.OnLoad;
 					image.StreamSource = streamImage;

@@ -120,6 +120,13 @@ namespace DentalConfig.Tests
             twoPaths.Entries.Add(Entry("Y", "Z", 90));
             twoPaths.Entries.Add(Entry("Z", "W", 90));
             Assert.Equal(90, twoPaths.GetMatching("X", "W"));
+
+            var merged = new ToothColorSchemeLookupTable();
+            merged.Entries.Add(Entry("A", "B", 80));
+            merged.FetchEntries(Entry("A", "B", 60), false);
+            Assert.Equal(80, merged.Entries[0].MatchList[0].Matching);
+            merged.FetchEntries(Entry("A", "B", 60), true);
+            Assert.Equal(60, merged.Entries[0].MatchList[0].Matching);
         }
 
         [Fact]
